@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Windows.Interop;
 using System.Management;
 using System.Windows.Media.Animation;
-using Battery_Insider.UserControls;
 using System.Windows.Controls.Primitives;
 using CalvaRo;
 

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Drawing;
 using Battery_Insider.Properties;
-using ZALVATIACommLib;
 using System.Threading;
 using System.Windows.Media;
 using Microsoft.Win32;
@@ -14,10 +13,6 @@ using FontStyle = System.Drawing.FontStyle;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using CellViewComponent;
-using VehicleEnduraceLogging;
-using Vehicle_Software_v2;
-using CacheProtocol;
-using DbcParserLib;
 using static Battery_Insider.MainWindow;
 namespace Battery_Insider
 {

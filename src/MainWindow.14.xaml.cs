@@ -101,6 +101,16 @@ namespace Battery_Insider
             settingsChecked = 4,
         }
 
+        /// <summary>
+        /// Live data rows refreshed by the communication loop; Temp1 to Debug_rst + 1 is the
+        /// same range that the GUI timer passes to fillLiveDataWindow.
+        /// </summary>
+        private enum LiveDataField
+        {
+            Temp1 = 4,
+            Debug_rst = 15,
+        }
+
         private struct tabData
         {
             public ushort mainTabIndex;

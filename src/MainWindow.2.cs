@@ -10,16 +10,9 @@ using System.Windows.Input;
 using Microsoft.Win32;
 using System.Management;
 using System.Windows.Controls.Primitives;
-using static BQ27427_G1;
-using static BQ76952_SDK_CSharp.BQ769X2_Shared.SDK.BqStructures;
-using BQ769X2_SDK_CSharp;
 using System.Windows.Threading;
-using BatteryInsider;
 using CalvaRo;
-using static CalvaRo.ZALVATIA_databinding;
-using BQ76952_SDK_CSharp;
 using System.Windows.Interop;
-using static CalvaRo.ZALVATIACommonDefinitions;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
 

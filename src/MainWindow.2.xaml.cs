@@ -11,7 +11,6 @@ using System.Windows.Media;
 using System.Management;
 using System.Windows.Threading;
 using System.Linq;
-using Battery_Insider.Communication;
 using Battery_Insider;
 using System.Windows.Input;
 
@@ -307,6 +306,39 @@ namespace Battery_Insider
         {
             tConMainNew.SelectedIndex = 6;
         }
+        /// <summary>
+        /// Tells the communication loop which block to poll: 0 live data, 1 events, 2 records and
+        /// 3 for each of the three settings pages.
+        /// </summary>
+        private void tConMainNew_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // Combo boxes inside the pages raise SelectionChanged too; only the tab control's own
+            // change counts.
+            if (e.OriginalSource != tConMainNew)
+                return;
+            MainTabInfo.mainTabIndex = (ushort)Math.Min(tConMainNew.SelectedIndex, 3);
+        }
+
+        /// <summary>
+        /// Stops the bootloader and communication loops, the timers and logging, and closes the
+        /// port. The loops are waited for only a short while, since they may be waiting on this
+        /// thread's Dispatcher.
+        /// </summary>
+        private void OnMainWindowClosing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            bootloaderFinished = true;
+            if (BootloaderTask != null)
+                BootloaderTask.Wait(2000);
+            isTaskRunning = false;
+            dTimerDateTime.Stop();
+            BlinkTimer.Stop();
+            dGUITimer.Stop();
+            DataLog.enableLogging = false;
+            StatusLog.enableLogging = false;
+            ModbusTask.Wait(2000);
+            bmsInterface.Close();
+        }
+
         private void btnResetBMS_Click(object sender, EventArgs e)
         {
 

@@ -13,10 +13,8 @@ using System.Management;
 using System.Windows.Media.Animation;
 using System.Xml.Serialization;
 using System.Globalization;
-using static Battery_Insider.ZALVATIAModbusRegisters;
-using static Battery_Insider.CalvaRo;
-using static Battery_Insider.CalvaRo.CommonFunctions;
-using static Battery_Insider.ComboBoxSetup;
+using CalvaRo;
+using static CalvaRo.CommonFunctions;
 using System.Windows.Forms.DataVisualization.Charting;
 
 

@@ -472,7 +472,7 @@ namespace Battery_Insider
                                                         // after the previous fill was shown (or nothing is
                                                         // pending). The InBuffer/FilledIn states mark a fill
                                                         // in progress to other readers.
-                                                        if ((settingsState == settingsState_e.settingsViewUpdated) || (settingsState == settingsState_e.none))
+                                                        if ((settingsState == settingsState_e.settingsViewUpdated) || (settingsState == settingsState_e.settingsBufferEmpty))
                                                         {
                                                             settingsState = settingsState_e.settingsInBuffer;
                                                             settingsWindow.FillData(RxBuffer);
@@ -572,7 +572,7 @@ namespace Battery_Insider
                                                                 // The background pass needs the settingsChecked
                                                                 // state, which is not the settingsViewUpdated state
                                                                 // used by the foreground pass.
-                                                                if ((settingsState == settingsState_e.settingsChecked) || (settingsState == settingsState_e.none))
+                                                                if ((settingsState == settingsState_e.settingsChecked) || (settingsState == settingsState_e.settingsBufferEmpty))
                                                                 {
                                                                     settingsState = settingsState_e.settingsInBuffer;
                                                                     settingsWindow.FillData(RxBuffer_local);
@@ -747,13 +747,13 @@ namespace Battery_Insider
         private bool getSettingsMinMaxVals(EnerBus EN, byte regQuantity, ref short[] minValues, ref short[] maxValues)
         {
             short[] SettingsBufferFromBms = new short[regQuantity];
-            if (EN.getSettingsValues(170, (UInt16)regQuantity, (ushort)1, ref SettingsBufferFromBms))
+            if (EN.getSettingsValues(170, (UInt16)regQuantity, (byte)1, ref SettingsBufferFromBms))
             {
                 Array.Copy(SettingsBufferFromBms, minValues, minValues.Length);
             }
             else return false;
 
-            if (EN.getSettingsValues(170, (UInt16)regQuantity, (ushort)2, ref SettingsBufferFromBms))
+            if (EN.getSettingsValues(170, (UInt16)regQuantity, (byte)2, ref SettingsBufferFromBms))
             {
                 Array.Copy(SettingsBufferFromBms, maxValues, maxValues.Length);
             }
@@ -891,7 +891,6 @@ namespace Battery_Insider
         #endregion
 
         #region Micro-functions
-        public enum BMS_IO { AIDO1, AIDO2, DIDO1, DIDO2, AIHO1, AIHO2, unknown }
         /// <summary>
         /// Names with an Active Low or Active High suffix map to the same output as the plain name.
         /// Unmatched names give unknown.

@@ -11,7 +11,7 @@ namespace Battery_Insider
     /// <summary>
     /// Interakční logika pro MainWindow.xaml
     /// </summary>
-    public partial class MainWindow : Window, IComponentConnector
+    public partial class MainWindow : Window
     {
 		/// <summary>
 		/// Moves pin ownership between the two wiring modes: the controls that become disabled give

@@ -215,7 +215,7 @@ namespace Battery_Insider
         /// </summary>
         public bool IsIoSupportedByHw(BMS_IO IO, ioDirection dir)
         {
-            if (IDTab.bmsType != bmsPowerType.Unknown)
+            if (IDTab.bmsType != bmsPowerType.unknown)
             {
                 switch (IO)
                 {

@@ -1,7 +1,7 @@
 using System.Linq;
 
 namespace Battery_Insider {
-public partial class MainWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector {
+public partial class MainWindow : System.Windows.Window {
 	/// <summary>
 	/// Collects the settings entries whose combo box selects the given pin and are enabled, and
 	/// records them in that pin's yellow list. Each entry is added to the returned list and to the

@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Collections.Generic;
 using System.Data;
-using EnerCommunicationDevice;
 using System.Windows.Media.Imaging;
 using System.Windows.Controls.Primitives;
 using System.Globalization;
@@ -242,7 +241,7 @@ namespace Battery_Insider
                                     }
 
                                     /// SendFcRestart - sends a command to restart BMS
-                                    if (!modbusDriver.SendFcRestart((ushort)1, 1, 5))
+                                    if (!modbusDriver.SendFcRestart((byte)1, 1, 5))
                                     {
                                         Dispatcher.BeginInvoke(new System.Action(() =>
                                         {
@@ -931,6 +930,11 @@ namespace Battery_Insider
         logger DataLog;
 
         bool[] vaidoError;
+
+        // One flag a communication step, set the first time that step fails.
+        bool[] lorratoError = new bool[17];
+
+        string customTooltipMessage;
 
         List<SolidColorBrush> SeriesColors;
 

@@ -1,4 +1,3 @@
-using CommonZALVATIA;
 using CalvaRo;
 using Microsoft.Win32;
 using System;
@@ -8,12 +7,10 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Battery_Insider;
 using System.IO.Ports;
-using Battery_Insider_Common;
 using System.Diagnostics;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using SensorType = Battery_Insider_Common.SensorType;
 using System.Windows.Input;
 using System.Globalization;
 using System.Windows.Interop;

@@ -3,6 +3,7 @@ using System.Windows;
 using System.Security.Cryptography.X509Certificates;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using CalvaRo;
 
 namespace Battery_Insider {
@@ -20,6 +21,17 @@ namespace Battery_Insider {
                 return string.Compare((string)entry1.Key, (string)entry2.Key, StringComparison.InvariantCultureIgnoreCase);
             }
             #endregion
+        }
+
+        /// <summary>
+        /// The stored pair whose item has this code; throws when no item has it.
+        /// </summary>
+        public KeyValuePair<string, ZALVATIAComboBoxItem> GetItem(ushort itemCode) {
+            return this.First(p => p.Value.ItemCode == itemCode);
+        }
+
+        public bool ContainsValue(int itemCode) {
+            return this.Any(p => p.Value.ItemCode == itemCode);
         }
     }
 }

@@ -47,7 +47,7 @@ namespace Battery_Insider
                             
                         }
                         break;
-                    case CommunicationInterface.e_intefaceStates.located:
+                    case CommunicationInterface.e_intefaceStates.operating:
                     case CommunicationInterface.e_intefaceStates.closed:
                     default:
                         break;

@@ -1,0 +1,52 @@
+// Stand-in for DrWPF.Windows.Data.ObservableDictionary, an outside library that no package
+// registry serves. It holds only what this program calls: Add, the indexer and enumeration of
+// the pairs in the order they were added, telling a bound ItemsSource of each change.
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+
+namespace DrWPF.Windows.Data
+{
+    public class ObservableDictionary<TKey, TValue> : IEnumerable<KeyValuePair<TKey, TValue>>, INotifyCollectionChanged
+    {
+        private readonly List<KeyValuePair<TKey, TValue>> pairs = new List<KeyValuePair<TKey, TValue>>();
+
+        public event NotifyCollectionChangedEventHandler CollectionChanged;
+
+        public void Add(TKey key, TValue value)
+        {
+            if (IndexOf(key) >= 0)
+                throw new System.ArgumentException("An item with the same key has already been added.");
+            var pair = new KeyValuePair<TKey, TValue>(key, value);
+            pairs.Add(pair);
+            if (CollectionChanged != null)
+                CollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, pair, pairs.Count - 1));
+        }
+
+        public TValue this[TKey key]
+        {
+            get
+            {
+                int index = IndexOf(key);
+                if (index < 0)
+                    throw new KeyNotFoundException();
+                return pairs[index].Value;
+            }
+        }
+
+        private int IndexOf(TKey key)
+        {
+            return pairs.FindIndex(p => EqualityComparer<TKey>.Default.Equals(p.Key, key));
+        }
+
+        public IEnumerator<KeyValuePair<TKey, TValue>> GetEnumerator()
+        {
+            return pairs.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+    }
+}
