@@ -320,6 +320,101 @@ namespace Battery_Insider
         internal Label lblDateAndTime;
 
         /// <summary>
+        /// Builds the window, creates the interface, protocol drivers, decoders, buffers and loggers,
+        /// then starts the timers and the communication loop. The interface is created here, on the
+        /// UI thread, because it keeps this thread's Dispatcher.
+        /// </summary>
+        public MainWindow()
+        {
+            settingsComboboxes = new Dictionary<string, int>();
+            InitializeComponent();
+            // The controls are made in code, so their names are registered here for FindName.
+            NameScope.SetNameScope(this, new NameScope());
+            RegisterNames(this);
+            lblScadaVersionClone.Text = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
+
+            bmsInterface = new CommunicationInterface(tBoxTx, tBoxRx, ref lblComStatus, ref lblOnlineStatus);
+            modbusDriver = new modbus(ref bmsInterface);
+            zalvatiaDriver = new zalvatiaProtocol(ref bmsInterface);
+            ener = new EnerBus(ref bmsInterface);
+
+            liveDataWindow = new LiveDataTab();
+            liveDataWindow_Buf = liveDataWindow;
+            recordsWindow = new RecordsTab();
+            eventsWindow = new EventsTab();
+            settingsWindow = new SettingsTab();
+            idTab = new IDTab();
+
+            RxBuffer = new ushort[REGS_TO_READ];
+            RxBuffer_local = new ushort[REGS_TO_READ];
+            LogRxBuffer = new ushort[REGS_TO_READ];
+            TxBuffer = new ushort[REGS_TO_WRITE];
+            minSettingsValues = new short[settRegistersCnt];
+            maxSettingsValues = new short[settRegistersCnt];
+            events = new byte[1];
+
+            ActiveSettingsFields = new List<string>();
+            comboboxesToCheck = new List<string>();
+            aido1YellowList = new List<KeyValuePair<string, RegisterQuattro>>();
+            aido2YellowList = new List<KeyValuePair<string, RegisterQuattro>>();
+            dido1YellowList = new List<KeyValuePair<string, RegisterQuattro>>();
+            dido2YellowList = new List<KeyValuePair<string, RegisterQuattro>>();
+            aiho1YellowList = new List<KeyValuePair<string, RegisterQuattro>>();
+            aiho2YellowList = new List<KeyValuePair<string, RegisterQuattro>>();
+            activeTooltipList = new List<ZalvatiaTooltip>();
+
+            // Event code ranges as eventMessage and BMSOnline lay them out.
+            eventsRanges.Fault = new eventRangeMinMax(1, 48);
+            eventsRanges.Warning = new eventRangeMinMax(49, 96);
+            eventsRanges.Information = new eventRangeMinMax(97, 143);
+            eventsRanges.OnlineStatus = new eventRangeMinMax((byte)BMSOnline.Permanent_Fault, (byte)BMSOnline.Fault);
+            bmsStartedEvent = (byte)eventMessage["System Started"];
+
+            // The same start values as InitAfterBmsConnected gives for a new connection.
+            lastKnownHwType = 0xFFFF;
+            lastKnownCurrentSensor = 0xFFFF;
+            minMaxTriesLeft = 5;
+            bmsTypeCnt = 5;
+            oldPeripheralsComboBoxValue = "";
+            ask = true;
+
+            StatusLog = new logger();
+            DataLog = new logger();
+            openFirmwareDialog = new OpenFileDialog();
+
+            prepareSettingsData();
+            EnableEventsTxtCb();
+            prepareTableEvents();
+            prepareTableRecords();
+
+            dTimerDateTime = new DispatcherTimer();
+            initClockTimer(dTimerDateTime);
+            BlinkTimer = new DispatcherTimer();
+            initBlinkTimer(BlinkTimer);
+            dGUITimer = new Forms.Timer();
+            initGUITimer(dGUITimer);
+
+            isTaskRunning = true;
+            ModbusTask = System.Threading.Tasks.Task.Factory.StartNew(() => { ModbusCommunication(); });
+        }
+
+        /// <summary>
+        /// Registers every named element below parent in the window's NameScope.
+        /// </summary>
+        private void RegisterNames(DependencyObject parent)
+        {
+            foreach (object child in LogicalTreeHelper.GetChildren(parent))
+            {
+                FrameworkElement element = child as FrameworkElement;
+                if (element == null)
+                    continue;
+                if (element.Name != "")
+                    RegisterName(element.Name, element);
+                RegisterNames(element);
+            }
+        }
+
+        /// <summary>
         /// Builds the whole window in code rather than from markup. Each control is created before
         /// the grid that contains it, because StackedGrid places its children immediately. The
         /// order of Items.Add calls sets the tab order: live data, events, records, cell settings,
@@ -348,22 +443,31 @@ namespace Battery_Insider
             currentBars.Children.Add(pBarChargingCur);
             currentBars.Children.Add(lblCurrentBarLabel);
 
-            lblOnlineStatus = new Label { Name = "lblOnlineStatus" };
-            lblLastEvent = new Label { Name = "lblLastEvent" };
-            btnSOC = new Label { Name = "btnSOC" };
-            lblPackVoltage = new Label { Name = "lblPackVoltage" };
-            lblPackCurrent = new Label { Name = "lblPackCurrent" };
-            lblMinVoltage = new Label { Name = "lblMinVoltage" };
-            lblMaxVoltage = new Label { Name = "lblMaxVoltage" };
-            lblMinTempV = new Label { Name = "lblMinTempV" };
-            lblExtTemp0 = new Label { Name = "lblExtTemp0" };
-            lblExtTemp1 = new Label { Name = "lblExtTemp1" };
+            lblOnlineStatus = new Label { Name = "lblOnlineStatus", ContentStringFormat = "Online Status: {0}" };
+            lblLastEvent = new Label { Name = "lblLastEvent", ContentStringFormat = "Last Event: {0}" };
+            btnSOC = new Label { Name = "btnSOC", ContentStringFormat = "SOC: {0}" };
+            lblPackVoltage = new Label { Name = "lblPackVoltage", ContentStringFormat = "Pack Voltage: {0}" };
+            lblPackCurrent = new Label { Name = "lblPackCurrent", ContentStringFormat = "Pack Current: {0}" };
+            lblMinVoltage = new Label { Name = "lblMinVoltage", ContentStringFormat = "Min Cell Voltage: {0}" };
+            lblMaxVoltage = new Label { Name = "lblMaxVoltage", ContentStringFormat = "Max Cell Voltage: {0}" };
+            lblMinTempV = new Label { Name = "lblMinTempV", ContentStringFormat = "BMS Temperature: {0}" };
+            lblExtTemp0 = new Label { Name = "lblExtTemp0", ContentStringFormat = "Min Pack Temperature: {0}" };
+            lblExtTemp1 = new Label { Name = "lblExtTemp1", ContentStringFormat = "Max Pack Temperature: {0}" };
 
             // Events and records
-            dgvEvents = new WinForms.DataGridView { Name = "dgvEvents" };
-            btnRemoveEvents = NamedButton("btnRemoveEvents", btnRemoveRecords_Events_Click);
-            dgvRecords = new WinForms.DataGridView { Name = "dgvRecords" };
-            btnRemoveRecords = NamedButton("btnRemoveRecords", btnRemoveRecords_Events_Click);
+            // Column order follows the eventsColumn enum.
+            Picture = new WinForms.DataGridViewImageColumn { Name = "Picture", HeaderText = "" };
+            dataGridViewTextBoxColumn1 = new WinForms.DataGridViewTextBoxColumn { Name = "dataGridViewTextBoxColumn1", HeaderText = "Time" };
+            dataGridViewTextBoxColumn2 = new WinForms.DataGridViewTextBoxColumn { Name = "dataGridViewTextBoxColumn2", HeaderText = "Event" };
+            EventCode = new WinForms.DataGridViewTextBoxColumn { Name = "EventCode", HeaderText = "Code" };
+            dgvEvents = new WinForms.DataGridView { Name = "dgvEvents", AllowUserToAddRows = false, ReadOnly = true };
+            dgvEvents.Columns.AddRange(Picture, dataGridViewTextBoxColumn1, dataGridViewTextBoxColumn2, EventCode);
+            btnRemoveEvents = NamedButton("btnRemoveEvents", "Clear Events", btnRemoveRecords_Events_Click);
+            Description = new WinForms.DataGridViewTextBoxColumn { Name = "Description", HeaderText = "Record" };
+            Value = new WinForms.DataGridViewTextBoxColumn { Name = "Value", HeaderText = "Value" };
+            dgvRecords = new WinForms.DataGridView { Name = "dgvRecords", AllowUserToAddRows = false, ReadOnly = true };
+            dgvRecords.Columns.AddRange(Description, Value);
+            btnRemoveRecords = NamedButton("btnRemoveRecords", "Clear Records", btnRemoveRecords_Events_Click);
 
             // Cell settings
             txtFullCharVolt = SettingsTextBox("txtFullCharVolt");
@@ -377,7 +481,7 @@ namespace Battery_Insider
             txtNewSOC = SettingsTextBox("txtNewSOC");
             grdCSCharging = StackedGrid("grdCSCharging", txtFullCharVolt, txtFastChargingCur, txtChargeFinCur, txtFullDischVolt,
                 txtEarlyBalanThresh, txtAllowDisbalace, txtNumSeriesCells, txtBattCapacity, txtNewSOC);
-            btnUploadSett0 = NamedButton("btnUploadSett0", btnUploadSettingsClick);
+            btnUploadSett0 = NamedButton("btnUploadSett0", "Upload Settings", btnUploadSettingsClick);
             grdCellSettings = StackedGrid("grdCellSettings", grdCSCharging, btnUploadSett0);
 
             // Safety settings
@@ -393,30 +497,30 @@ namespace Battery_Insider
 
             txtLowVoltRed = new TextBox { Name = "txtLowVoltRed" };
             txtHighTempRed = new TextBox { Name = "txtHighTempRed" };
-            chBoxLowVoltRed = new CheckBox { Name = "chBoxLowVoltRed" };
-            chBoxHighTempRed = new CheckBox { Name = "chBoxHighTempRed" };
+            chBoxLowVoltRed = new CheckBox { Name = "chBoxLowVoltRed", Content = "Low Voltage Reduction" };
+            chBoxHighTempRed = new CheckBox { Name = "chBoxHighTempRed", Content = "High Temperature Reduction" };
             grdPowerReduct0 = StackedGrid("grdPowerReduct0", txtLowVoltRed, txtHighTempRed, chBoxLowVoltRed, chBoxHighTempRed);
 
             txtReducedCharTemp = new TextBox { Name = "txtReducedCharTemp" };
             txtRedCharCur = new TextBox { Name = "txtRedCharCur" };
-            chBoxReducedCharTemp = new CheckBox { Name = "chBoxReducedCharTemp" };
-            chBoxRedCharCur = new CheckBox { Name = "chBoxRedCharCur" };
+            chBoxReducedCharTemp = new CheckBox { Name = "chBoxReducedCharTemp", Content = "Reduced Charging Temperature" };
+            chBoxRedCharCur = new CheckBox { Name = "chBoxRedCharCur", Content = "Reduced Charging Current" };
             grdPowerReduct1 = StackedGrid("grdPowerReduct1", txtReducedCharTemp, txtRedCharCur, chBoxReducedCharTemp, chBoxRedCharCur);
 
-            btnUploadSett1 = NamedButton("btnUploadSett1", btnUploadSettingsClick);
+            btnUploadSett1 = NamedButton("btnUploadSett1", "Upload Settings", btnUploadSettingsClick);
             grdSafetySettings = StackedGrid("grdSafetySettings", grdCriticalEvents, grdPowerReduct0, grdPowerReduct1, btnUploadSett1);
 
             // Peripheral settings
-            txtMode = new Label { Name = "txtMode" };
+            txtMode = new Label { Name = "txtMode", Content = "Port Mode" };
             cbMode = PeripheralsComboBox("cbMode");
-            txtSinglePortST = new Label { Name = "txtSinglePortST" };
+            txtSinglePortST = new Label { Name = "txtSinglePortST", Content = "Single Port Switch Type" };
             cbSinglePortST = PeripheralsComboBox("cbSinglePortST");
             grdMode = StackedGrid("grdMode", txtMode, cbMode, txtSinglePortST, cbSinglePortST);
 
-            txtChargerType1 = new Label { Name = "txtChargerType1" };
-            txtWakeUp = new Label { Name = "txtWakeUp" };
-            txtPrecharge = new Label { Name = "txtPrecharge" };
-            txtPrechargeDuration = new Label { Name = "txtPrechargeDuration" };
+            txtChargerType1 = new Label { Name = "txtChargerType1", Content = "Load Switch Type" };
+            txtWakeUp = new Label { Name = "txtWakeUp", Content = "Load Wake-up" };
+            txtPrecharge = new Label { Name = "txtPrecharge", Content = "Precharge" };
+            txtPrechargeDuration = new Label { Name = "txtPrechargeDuration", Content = "Precharge Duration" };
             cbLoadSwitchType = PeripheralsComboBox("cbLoadSwitchType");
             cbLoadWakeup = PeripheralsComboBox("cbLoadWakeup");
             cbLoadPrecharge = PeripheralsComboBox("cbLoadPrecharge");
@@ -424,20 +528,20 @@ namespace Battery_Insider
             grdLoad0 = StackedGrid("grdLoad0", txtChargerType1, txtWakeUp, txtPrecharge, txtPrechargeDuration,
                 cbLoadSwitchType, cbLoadWakeup, cbLoadPrecharge, cbLoadPrechargeDuration);
 
-            txtChargerType = new Label { Name = "txtChargerType" };
-            txtSwitchType = new Label { Name = "txtSwitchType" };
-            txtACSencePort = new Label { Name = "txtACSencePort" };
+            txtChargerType = new Label { Name = "txtChargerType", Content = "Charger Type" };
+            txtSwitchType = new Label { Name = "txtSwitchType", Content = "Charger Switch Type" };
+            txtACSencePort = new Label { Name = "txtACSencePort", Content = "Charger Detection" };
             cbChargerTypes = PeripheralsComboBox("cbChargerTypes");
             cbChargerDetection = PeripheralsComboBox("cbChargerDetection");
             cbChargerSwitchType = PeripheralsComboBox("cbChargerSwitchType");
             grdCharger0 = StackedGrid("grdCharger0", txtChargerType, txtSwitchType, txtACSencePort,
                 cbChargerTypes, cbChargerDetection, cbChargerSwitchType);
 
-            txtSpeedInput = new Label { Name = "txtSpeedInput" };
-            txtDistanceUnit = new Label { Name = "txtDistanceUnit" };
-            txtPulsesPerUnit = new Label { Name = "txtPulsesPerUnit" };
-            txtProtocol = new Label { Name = "txtProtocol" };
-            txtBroadcast = new Label { Name = "txtBroadcast" };
+            txtSpeedInput = new Label { Name = "txtSpeedInput", Content = "Speed Sensor Input" };
+            txtDistanceUnit = new Label { Name = "txtDistanceUnit", Content = "Distance Unit" };
+            txtPulsesPerUnit = new Label { Name = "txtPulsesPerUnit", Content = "Pulses Per Unit" };
+            txtProtocol = new Label { Name = "txtProtocol", Content = "Display Protocol" };
+            txtBroadcast = new Label { Name = "txtBroadcast", Content = "Broadcast Interval" };
             cbDisplaySpeedSensorInput = PeripheralsComboBox("cbDisplaySpeedSensorInput");
             cbDisplayDistanceUnit = PeripheralsComboBox("cbDisplayDistanceUnit");
             txtDisplayPulsesPerUnit = SettingsTextBox("txtDisplayPulsesPerUnit");
@@ -446,11 +550,11 @@ namespace Battery_Insider
             grdDisplay0 = StackedGrid("grdDisplay0", txtSpeedInput, txtDistanceUnit, txtPulsesPerUnit, txtProtocol, txtBroadcast,
                 cbDisplaySpeedSensorInput, cbDisplayDistanceUnit, txtDisplayPulsesPerUnit, cbDisplayProtocol, cbDisplayBroadcast);
 
-            txtTemperatureSensorType = new Label { Name = "txtTemperatureSensorType" };
+            txtTemperatureSensorType = new Label { Name = "txtTemperatureSensorType", Content = "Temperature Sensor Type" };
             cbTemperatureSensorType = PeripheralsComboBox("cbTemperatureSensorType");
             grdTemperature0 = StackedGrid("grdTemperature0", txtTemperatureSensorType, cbTemperatureSensorType);
 
-            btnUploadSett2 = NamedButton("btnUploadSett2", btnUploadSettingsClick);
+            btnUploadSett2 = NamedButton("btnUploadSett2", "Upload Settings", btnUploadSettingsClick);
             settingsButtons = StackedGrid("settingsButtons", btnUploadSett2);
 
             grdPeriphSettings = StackedGrid("grdPeriphSettings", grdMode, grdLoad0, grdCharger0, grdDisplay0, grdTemperature0, settingsButtons);
@@ -459,78 +563,79 @@ namespace Battery_Insider
             tConMainNew.SelectionChanged += tConMainNew_SelectionChanged;
             tConMainNew.Items.Add(new TabItem
             {
+                Header = "Live Data",
                 Content = StackedGrid(null, chartVoltages, tooltip1, currentBars, lblOnlineStatus, lblLastEvent, btnSOC,
                     lblPackVoltage, lblPackCurrent, lblMinVoltage, lblMaxVoltage, lblMinTempV, lblExtTemp0, lblExtTemp1)
             });
-            tConMainNew.Items.Add(new TabItem { Content = StackedGrid(null, FormsHost(dgvEvents), btnRemoveEvents) });
-            tConMainNew.Items.Add(new TabItem { Content = StackedGrid(null, FormsHost(dgvRecords), btnRemoveRecords) });
-            tConMainNew.Items.Add(new TabItem { Content = grdCellSettings });
-            tConMainNew.Items.Add(new TabItem { Content = grdSafetySettings });
-            tConMainNew.Items.Add(new TabItem { Content = grdPeriphSettings });
+            tConMainNew.Items.Add(new TabItem { Header = "Events", Content = StackedGrid(null, FormsHost(dgvEvents), btnRemoveEvents) });
+            tConMainNew.Items.Add(new TabItem { Header = "Records", Content = StackedGrid(null, FormsHost(dgvRecords), btnRemoveRecords) });
+            tConMainNew.Items.Add(new TabItem { Header = "Cell Settings", Content = grdCellSettings });
+            tConMainNew.Items.Add(new TabItem { Header = "Safety Settings", Content = grdSafetySettings });
+            tConMainNew.Items.Add(new TabItem { Header = "Peripheral Settings", Content = grdPeriphSettings });
 
-            tabLiveData = new TabItem { Name = "tabLiveData", Content = tConMainNew };
+            tabLiveData = new TabItem { Name = "tabLiveData", Header = "BMS", Content = tConMainNew };
 
             // Data log
-            cBoxLogCellVoltage = new CheckBox { Name = "cBoxLogCellVoltage" };
-            cBoxLogPackVoltage = new CheckBox { Name = "cBoxLogPackVoltage" };
-            cBoxLogPackCurrent = new CheckBox { Name = "cBoxLogPackCurrent" };
-            cBoxLogSOC = new CheckBox { Name = "cBoxLogSOC" };
-            cBoxLogOnlineStatus = new CheckBox { Name = "cBoxLogOnlineStatus" };
-            cBoxLogMinCellVolt = new CheckBox { Name = "cBoxLogMinCellVolt" };
-            cBoxLogMaxCellVolt = new CheckBox { Name = "cBoxLogMaxCellVolt" };
-            cBoxLogMinPackTemp = new CheckBox { Name = "cBoxLogMinPackTemp" };
-            cBoxLogMaxPackTemp = new CheckBox { Name = "cBoxLogMaxPackTemp" };
+            cBoxLogCellVoltage = new CheckBox { Name = "cBoxLogCellVoltage", Content = "Cell Voltages" };
+            cBoxLogPackVoltage = new CheckBox { Name = "cBoxLogPackVoltage", Content = "Pack Voltage" };
+            cBoxLogPackCurrent = new CheckBox { Name = "cBoxLogPackCurrent", Content = "Pack Current" };
+            cBoxLogSOC = new CheckBox { Name = "cBoxLogSOC", Content = "SOC" };
+            cBoxLogOnlineStatus = new CheckBox { Name = "cBoxLogOnlineStatus", Content = "Online Status" };
+            cBoxLogMinCellVolt = new CheckBox { Name = "cBoxLogMinCellVolt", Content = "Min Cell Voltage" };
+            cBoxLogMaxCellVolt = new CheckBox { Name = "cBoxLogMaxCellVolt", Content = "Max Cell Voltage" };
+            cBoxLogMinPackTemp = new CheckBox { Name = "cBoxLogMinPackTemp", Content = "Min Pack Temperature" };
+            cBoxLogMaxPackTemp = new CheckBox { Name = "cBoxLogMaxPackTemp", Content = "Max Pack Temperature" };
             gridLogParameters = StackedGrid("gridLogParameters", cBoxLogCellVoltage, cBoxLogPackVoltage, cBoxLogPackCurrent, cBoxLogSOC,
                 cBoxLogOnlineStatus, cBoxLogMinCellVolt, cBoxLogMaxCellVolt, cBoxLogMinPackTemp, cBoxLogMaxPackTemp);
 
-            cBoxLogAvailPorts = new CheckBox { Name = "cBoxLogAvailPorts" };
-            cBoxLogActivePort = new CheckBox { Name = "cBoxLogActivePort" };
-            cBoxLogCommErrors = new CheckBox { Name = "cBoxLogCommErrors" };
+            cBoxLogAvailPorts = new CheckBox { Name = "cBoxLogAvailPorts", Content = "Available Ports" };
+            cBoxLogActivePort = new CheckBox { Name = "cBoxLogActivePort", Content = "Active Port" };
+            cBoxLogCommErrors = new CheckBox { Name = "cBoxLogCommErrors", Content = "Communication Errors" };
             grdLogCommunication = StackedGrid("grdLogCommunication", cBoxLogAvailPorts, cBoxLogActivePort, cBoxLogCommErrors);
 
-            txtLogTimeout = new TextBox { Name = "txtLogTimeout" };
-            cBoxLogLimitFile = new CheckBox { Name = "cBoxLogLimitFile" };
-            txtLogMaxSize = new TextBox { Name = "txtLogMaxSize" };
-            btnStartLog = NamedButton("btnStartLog", btnStartLog_Click);
-            lblDataLogFilename = new Label { Name = "lblDataLogFilename" };
-            txtStatusFileName = new TextBox { Name = "txtStatusFileName" };
-            txtDataFileName = new TextBox { Name = "txtDataFileName" };
+            txtLogTimeout = new TextBox { Name = "txtLogTimeout", ToolTip = "Log Interval (s)" };
+            cBoxLogLimitFile = new CheckBox { Name = "cBoxLogLimitFile", Content = "Limit File Size (MB)" };
+            txtLogMaxSize = new TextBox { Name = "txtLogMaxSize", ToolTip = "Max File Size (MB)" };
+            btnStartLog = NamedButton("btnStartLog", "Start Logging", btnStartLog_Click);
+            lblDataLogFilename = new Label { Name = "lblDataLogFilename", Content = "Data Log File Name: -" };
+            txtStatusFileName = new TextBox { Name = "txtStatusFileName", ToolTip = "Status Log File Name" };
+            txtDataFileName = new TextBox { Name = "txtDataFileName", ToolTip = "Data Log File Name", Text = "DataLog.csv" };
             grdLogFile = StackedGrid("grdLogFile", txtLogTimeout, cBoxLogLimitFile, txtLogMaxSize, btnStartLog,
                 lblDataLogFilename, txtStatusFileName, txtDataFileName);
 
-            lblHardwareVersion = new TextBox { Name = "lblHardwareVersion" };
-            lblFirmwareVersion = new TextBox { Name = "lblFirmwareVersion" };
-            lblScadaVersionClone = new TextBox { Name = "lblScadaVersionClone" };
-            lblProductNumber = new TextBox { Name = "lblProductNumber" };
+            lblHardwareVersion = new TextBox { Name = "lblHardwareVersion", ToolTip = "Hardware Version" };
+            lblFirmwareVersion = new TextBox { Name = "lblFirmwareVersion", ToolTip = "Firmware Version" };
+            lblScadaVersionClone = new TextBox { Name = "lblScadaVersionClone", ToolTip = "Battery Insider Version" };
+            lblProductNumber = new TextBox { Name = "lblProductNumber", ToolTip = "Product Number" };
 
-            btnLoadSett0 = NamedButton("btnLoadSett0", btnLoadSettingsClick);
-            btnSaveSett0 = NamedButton("btnSaveSett0", btnSaveSettingsClick);
-            btnUploadSett3 = NamedButton("btnUploadSett3", btnUploadSettingsClick);
+            btnLoadSett0 = NamedButton("btnLoadSett0", "Load Settings", btnLoadSettingsClick);
+            btnSaveSett0 = NamedButton("btnSaveSett0", "Save Settings", btnSaveSettingsClick);
+            btnUploadSett3 = NamedButton("btnUploadSett3", "Upload Settings", btnUploadSettingsClick);
             settingsButtons0 = StackedGrid("settingsButtons0", btnLoadSett0, btnSaveSett0, btnUploadSett3);
 
-            lblConfigurationStatus = new Label { Name = "lblConfigurationStatus" };
-            btnUpdateFirmware = NamedButton("btnUpdateFirmware", btnUpdateFirmware_Click);
-            lblBootloaderStatus = new Label { Name = "lblBootloaderStatus" };
+            lblConfigurationStatus = new Label { Name = "lblConfigurationStatus", Content = "Status: -" };
+            btnUpdateFirmware = NamedButton("btnUpdateFirmware", "Update Firmware", btnUpdateFirmware_Click);
+            lblBootloaderStatus = new Label { Name = "lblBootloaderStatus", Content = "Status: Idle" };
             pBarBootloaderStatus = new ProgressBar { Name = "pBarBootloaderStatus" };
-            btnResetBMS = NamedButton("btnResetBMS", btnResetBMS_Click);
+            btnResetBMS = NamedButton("btnResetBMS", "Reset BMS", btnResetBMS_Click);
 
             gridDataLog = StackedGrid("gridDataLog", gridLogParameters, grdLogCommunication, grdLogFile,
                 lblHardwareVersion, lblFirmwareVersion, lblScadaVersionClone, lblProductNumber, settingsButtons0,
                 lblConfigurationStatus, btnUpdateFirmware, lblBootloaderStatus, pBarBootloaderStatus, btnResetBMS);
 
-            tPageDataLog = new TabItem { Name = "tPageDataLog", Content = gridDataLog };
+            tPageDataLog = new TabItem { Name = "tPageDataLog", Header = "Data Log", Content = gridDataLog };
 
             tConMainTabs = new TabControl { Name = "tConMainTabs" };
             tConMainTabs.Items.Add(tabLiveData);
             tConMainTabs.Items.Add(tPageDataLog);
 
             // Status line
-            lblComStatus = new Label { Name = "lblComStatus" };
+            lblComStatus = new Label { Name = "lblComStatus", Content = "Not Connected" };
             tBoxTx = new TextBox { Name = "tBoxTx" };
             tBoxRx = new TextBox { Name = "tBoxRx" };
-            lblScadaName = new Label { Name = "lblScadaName" };
+            lblScadaName = new Label { Name = "lblScadaName", Content = "Battery Insider" };
             lblScadaName.PreviewMouseLeftButtonDown += lblScadaName_Click;
-            lblLogging = new Label { Name = "lblLogging" };
+            lblLogging = new Label { Name = "lblLogging", Content = "Logging" };
             lblLogging.PreviewMouseLeftButtonDown += lblLogging_Click;
             txtLogStatus = new TextBox { Name = "txtLogStatus" };
             lblDateAndTime = new Label { Name = "lblDateAndTime" };
@@ -573,6 +678,7 @@ namespace Battery_Insider
         {
             ComboBox comboBox = new ComboBox { Name = name };
             comboBox.PreviewMouseLeftButtonDown += PeripheralsComboBoxClick;
+            settingsComboboxes.Add(name, settingsComboboxes.Count);
             return comboBox;
         }
 
@@ -580,9 +686,9 @@ namespace Battery_Insider
         /// The four upload buttons share btnUploadSettingsClick, and both remove buttons share
         /// btnRemoveRecords_Events_Click, so those handlers are reached from more than one button.
         /// </summary>
-        private static Button NamedButton(string name, RoutedEventHandler click)
+        private static Button NamedButton(string name, string caption, RoutedEventHandler click)
         {
-            Button button = new Button { Name = name };
+            Button button = new Button { Name = name, Content = caption };
             button.Click += click;
             return button;
         }

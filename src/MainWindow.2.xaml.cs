@@ -300,11 +300,11 @@ namespace Battery_Insider
         }
         private void lblScadaName_Click(object sender, MouseButtonEventArgs e)
         {
-            tConMainNew.SelectedIndex = 7;
+            tConMainTabs.SelectedItem = tPageDataLog;
         }
         private void lblLogging_Click(object sender, EventArgs e)
         {
-            tConMainNew.SelectedIndex = 6;
+            tConMainTabs.SelectedItem = tPageDataLog;
         }
         /// <summary>
         /// Tells the communication loop which block to poll: 0 live data, 1 events, 2 records and
