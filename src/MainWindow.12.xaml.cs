@@ -651,7 +651,7 @@ namespace Battery_Insider
                         {
                             if (cBoxLogCommErrors.IsChecked == true)
                             {
-                                StatusLog.writeLine(txtStatusFileName.Text.ToString(), "Lost more than 5 packages in a row - disconnected!");
+                                StatusLog.writeLine(StatusLog.GetStatusLogFileName(), "Lost more than 5 packages in a row - disconnected!");
                             }
                         }
                         break;

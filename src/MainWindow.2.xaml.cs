@@ -899,7 +899,7 @@ namespace Battery_Insider
                 if (currRows > MAX_EVENTS_NUM)
                 {
                     for (int i = 0; i < currRows - MAX_EVENTS_WINDOW; i++)
-                        dgvEvents.Rows.RemoveAt(MAX_EVENTS_WINDOW - i);
+                        dgvEvents.Rows.RemoveAt(MAX_EVENTS_WINDOW);
                 }
 
                 for (int i = 0; i < newItemsNum; i++)

@@ -389,7 +389,7 @@ namespace Battery_Insider
                                         // Only reads that did not succeed are written to the
                                         // status log.
                                         if (x != "Read successful")
-                                            StatusLog.writeLine(txtStatusFileName.Text.ToString(), x);
+                                            StatusLog.writeLine(StatusLog.GetStatusLogFileName(), x);
                                     }
                                 }
                                 catch (Exception) { if (!lorratoError[6]) { lorratoError[6] = true; } }

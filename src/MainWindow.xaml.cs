@@ -102,6 +102,7 @@ namespace Battery_Insider
                 txtLogStatus.Background = Brushes.DarkGreen;
                 b.Content = "Stop Logging";
                 DataLog.enableLogging = true;
+                DataLog.isErrorLogOn = cBoxLogCommErrors.IsChecked == true;
                 StatusLog.enableLogging = true;
                 lblDataLogFilename.Visibility = Visibility.Visible;
                 // Inputs that shape the log are locked while logging so the header and file limits
@@ -288,6 +289,12 @@ namespace Battery_Insider
                     // The status log uses the same name with an "St_" prefix, so both files of one
                     // session can be paired.
                     StatusLog.SetStatusLogFileName("St_" + filenameTemp);
+                    // writeLine appends only to a file that exists, so the status log is created
+                    // here as well.
+                    using (TextWriter tw = new StreamWriter(StatusLog.GetStatusLogFileName(), true))
+                    {
+                        tw.WriteLine("Log started: " + DateTime.Now.ToString("yyyy.MM.dd  HH:mm:ss"));
+                    }
                     lblDataLogFilename.Content = "Data Log File Name: " + filenameTemp.ToString();
                 }
                 catch

@@ -156,7 +156,7 @@ namespace Battery_Insider
 
             for (i = recordsFieldNum; i < 100; i++)
             {
-                reserved0[i - recordsFieldNum] = rxBuffer[i + recordsFieldNum];
+                reserved0[i - recordsFieldNum] = rxBuffer[i];
             }
         }
     }

@@ -54,5 +54,28 @@ namespace Battery_Insider.Tests
             Assert.Equal(2, events.eventCount);
             Assert.Equal(0x80000065u, events.eventsLogNew[1]);
         }
+
+        [Fact]
+        public void RecordsBlockDecodesCountersPackedTemperaturesAndTheReservedTail()
+        {
+            ushort[] regs = new ushort[100];
+            regs[0] = 0x86A0; regs[1] = 0x0001;             // total distance 100000
+            regs[12] = 7;                                   // full charge count
+            regs[13] = 0x1EF6;                              // min -10, max 30 in one register
+            regs[16] = 0x5678; regs[17] = 0x1234;           // last cleared time stamp
+            regs[19] = 0xAAAA;
+            regs[99] = 0xBEEF;
+            RecordsTab records = new RecordsTab();
+
+            records.FillData(regs);
+
+            Assert.Equal(100000u, records.totalDist);
+            Assert.Equal(7, records.fullChargeCnt);
+            Assert.Equal(-10, records.minPackTemp);
+            Assert.Equal(30, records.maxPackTemp);
+            Assert.Equal(0x12345678u, records.lastClearedRecordsTimeStamp);
+            Assert.Equal(0xAAAA, records.reserved0[0]);
+            Assert.Equal(0xBEEF, records.reserved0[80]);
+        }
     }
 }
