@@ -642,8 +642,111 @@ namespace Battery_Insider
             }
         }
 
+        /// <summary>
+        /// Describes every settings control: where its value sits in the settings block (read at
+        /// 300, written to 300 + startRegister), its scale and decimals, and the label used in
+        /// configuration files and pin messages. Each combo box gets its items, coded by the
+        /// register value, and starts with the first one selected. The order is the order of the
+        /// saved file, so the distance unit comes before the pulses per unit converted with it.
+        /// </summary>
         private void prepareSettingsData()
         {
+            SettingsFields = new QuattroDictionary();
+            // No combo box packs its value into part of a register, so no bit fields are listed.
+            ZeroSettingsFields = new TripleDictionary1();
+            Style itemStyle = new Style(typeof(ComboBoxItem));
+            itemStyle.Setters.Add(new Setter(IsEnabledProperty, new System.Windows.Data.Binding("Value.IsEnabled")));
+
+            // Cell settings
+            SettingsFields.Add(txtFullCharVolt.Name, 0, 1, 1000, "Fully Charged Voltage", 2);
+            SettingsFields.Add(txtFullDischVolt.Name, 1, 1, 1000, "Fully Discharged Voltage", 2);
+            SettingsFields.Add(txtFastChargingCur.Name, 2, 1, 1, "Charging Current", 0);
+            SettingsFields.Add(txtEarlyBalanThresh.Name, 3, 1, 1000, "Early Balancing Threshold", 2);
+            SettingsFields.Add(txtChargeFinCur.Name, 4, 1, 1000, "Charge Finished Current", 2);
+            SettingsFields.Add(txtBattCapacity.Name, 6, 1, 100, "Battery Capacity", 1);
+            SettingsFields.Add(txtNumSeriesCells.Name, 7, 1, 1, "Number Of Series Cells", 0);
+            SettingsFields.Add(txtAllowDisbalace.Name, 8, 1, 1, "Allowed Disbalance", 0);
+            SettingsFields.Add(txtNewSOC.Name, 28, 1, 500, "New SOC", 0);
+
+            // Safety settings
+            SettingsFields.Add(txtOverVoltCutOff.Name, 15, 1, 1000, "Over-Voltage Cutoff", 2);
+            SettingsFields.Add(txtUnderVoltCutOff.Name, 16, 1, 1000, "Under-Voltage CutOff", 2);
+            SettingsFields.Add(txtDischOverCurCutOff.Name, 17, 1, 1, "Overcurrent Cutoff in Discharge mode", 0);
+            SettingsFields.Add(txtCharOverCurCutOff.Name, 18, 1, 1, "Overcurrent Cutoff in Charge Mode", 0);
+            SettingsFields.Add(txtOverHeatCutOff.Name, 19, 1, 1, "Over-Heat Cutoff", 0);
+            SettingsFields.Add(txtLowTempCutOff.Name, 20, 1, 1, "Low Temperature Cutoff", 0);
+            SettingsFields.Add(txtAutoRecovery.Name, 32, 1, 1, "Automatic Recovery", 0);
+            SettingsFields.Add(txtLowVoltRed.Name, 21, 1, 1000, "Low Voltage Reduction", 2);
+            SettingsFields.Add(txtHighTempRed.Name, 22, 1, 1, "High Temperature Reduction", 0);
+            SettingsFields.Add(txtReducedCharTemp.Name, 24, 1, 1, "Reduced Charging Temperature", 0);
+            SettingsFields.Add(txtRedCharCur.Name, 25, 1, 1, "Reduced Charging Current", 0);
+            // The reduction switches are bits of the protection status register.
+            SettingsFields.Add(chBoxLowVoltRed.Name, 29, 1, 1, "Low Voltage Reduction Enabled");
+            SettingsFields.Add(chBoxHighTempRed.Name, 29, 1, 1, "High Temperature Reduction Enabled");
+            SettingsFields.Add(chBoxReducedCharTemp.Name, 29, 1, 1, "Reduced Charging Temperature Enabled");
+
+            // Peripheral settings. Pins are coded as BMS_IO, 0 meaning no pin (the internal FET or
+            // disabled); bit 7 marks the active high form of an AIHO pin.
+            AddSettingsComboBox(cbMode, 40, "Port Mode", itemStyle, new Dictionary<string, int>
+                { { "Single Port", 0 }, { "Dual Port", 1 } });
+            AddSettingsComboBox(cbSinglePortST, 41, "Single Port Switch Type", itemStyle, new Dictionary<string, int>
+                { { "Internal FET", 0 }, { "AIDO1", 1 }, { "AIDO2", 2 }, { "DIDO1", 3 }, { "DIDO2", 4 },
+                  { "AIHO1 Active Low", 5 }, { "AIHO2 Active Low", 6 }, { "AIHO1 Active High", 0x85 }, { "AIHO2 Active High", 0x86 } });
+            AddSettingsComboBox(cbLoadSwitchType, 31, "Load Switch Type", itemStyle, new Dictionary<string, int>
+                { { "FET", 0 }, { "AIDO1", 1 }, { "AIDO2", 2 }, { "DIDO1", 3 }, { "DIDO2", 4 },
+                  { "AIHO1 Active Low", 5 }, { "AIHO2 Active Low", 6 }, { "AIHO1 Active High", 0x85 }, { "AIHO2 Active High", 0x86 } });
+            AddSettingsComboBox(cbLoadWakeup, 34, "Load Wake-up Pin", itemStyle, new Dictionary<string, int>
+                { { "AIDO1", 1 }, { "AIDO2", 2 }, { "DIDO1", 3 }, { "DIDO2", 4 }, { "AIHO1", 5 }, { "AIHO2", 6 } });
+            AddSettingsComboBox(cbLoadPrecharge, 37, "Precharge Pin", itemStyle, new Dictionary<string, int>
+                { { "Disabled", 0 }, { "AIDO1", 1 }, { "AIDO2", 2 }, { "DIDO1", 3 }, { "DIDO2", 4 },
+                  { "AIHO1 Active Low", 5 }, { "AIHO2 Active Low", 6 }, { "AIHO1 Active High", 0x85 }, { "AIHO2 Active High", 0x86 },
+                  { "Discharge FET", 7 } });
+            AddSettingsComboBox(cbLoadPrechargeDuration, 38, "Precharge Duration", itemStyle, new Dictionary<string, int>
+                { { "0.5 s.", 500 }, { "1 s.", 1000 }, { "2 s.", 2000 }, { "5 s.", 5000 } });
+            AddSettingsComboBox(cbChargerTypes, 30, "Charger Type", itemStyle, new Dictionary<string, int>
+                { { "Variable", (int)chargerTypes.Variable }, { "Generic CC/CV", (int)chargerTypes.Generic_CC_CV }, { "CAN", 2 } });
+            AddSettingsComboBox(cbChargerDetection, 35, "Charger Detection Pin", itemStyle, new Dictionary<string, int>
+                { { "AIDO1", 1 }, { "AIDO2", 2 }, { "DIDO1", 3 }, { "DIDO2", 4 }, { "AIHO1", 5 }, { "AIHO2", 6 } });
+            AddSettingsComboBox(cbChargerSwitchType, 33, "Charger Switch Type", itemStyle, new Dictionary<string, int>
+                { { "Charge FET", 0 }, { "AIDO1", 1 }, { "AIDO2", 2 }, { "DIDO1", 3 }, { "DIDO2", 4 },
+                  { "AIHO1 Active Low", 5 }, { "AIHO2 Active Low", 6 }, { "AIHO1 Active High", 0x85 }, { "AIHO2 Active High", 0x86 } });
+            AddSettingsComboBox(cbDisplaySpeedSensorInput, 36, "Speed Sensor Input", itemStyle, new Dictionary<string, int>
+                { { "DIDO1", 3 }, { "DIDO2", 4 } });
+            AddSettingsComboBox(cbDisplayDistanceUnit, 14, "Distance Unit", itemStyle, new Dictionary<string, int>
+                { { "Kilometers", 0 }, { "Miles", 1 }, { "Meters", 2 }, { "Feet", 3 }, { "Yards", 4 } });
+            SettingsFields.Add(txtDisplayPulsesPerUnit.Name, 12, 2, 1, "Pulses Per Unit", 0);
+            AddSettingsComboBox(cbDisplayProtocol, 43, "Display Protocol", itemStyle, new Dictionary<string, int>
+                { { "CA V3", 0 }, { "ASCII", 1 }, { "SOC-BAR", 2 } });
+            AddSettingsComboBox(cbDisplayBroadcast, 42, "Broadcast Interval", itemStyle, new Dictionary<string, int>
+                { { "0.1 s.", 100 }, { "0.2 s.", 200 }, { "0.5 s.", 500 }, { "1 s.", 1000 }, { "2 s.", 2000 }, { "5 s.", 5000 } });
+            AddSettingsComboBox(cbTemperatureSensorType, 39, "Temperature Sensor Type", itemStyle, new Dictionary<string, int>
+                { { "LM35", 0 }, { "TMP36", 1 } });
+
+            // The text boxes have no label beside them, so each names its setting in its tooltip.
+            foreach (KeyValuePair<string, RegisterQuattro> register in SettingsFields)
+            {
+                TextBox textBox = gridLiveData.FindName(register.Key) as TextBox;
+                if (textBox != null)
+                    textBox.ToolTip = register.Value.registerText;
+            }
+        }
+
+        /// <summary>
+        /// One item list serves as both the box's ItemsSource and its SettingsFields entry, so the
+        /// pin rules grey an item out by clearing its IsEnabled.
+        /// </summary>
+        private void AddSettingsComboBox(ComboBox box, int startRegister, string text, Style itemStyle, Dictionary<string, int> items)
+        {
+            ObservableDisableableDictionary comboBoxItems = new ObservableDisableableDictionary();
+            foreach (KeyValuePair<string, int> item in items)
+            {
+                comboBoxItems.Add(item.Key, new CalvaRo.ZALVATIAComboBoxItem(item.Value, true));
+            }
+            box.ItemsSource = comboBoxItems;
+            box.DisplayMemberPath = "Key";
+            box.ItemContainerStyle = itemStyle;
+            box.SelectedIndex = 0;
+            SettingsFields.Add(box.Name, startRegister, 1, 1, text, 0, ComboBoxState_e.ValueNotSet, comboBoxItems);
         }
 
         /// <summary>

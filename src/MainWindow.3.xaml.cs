@@ -242,7 +242,7 @@ namespace Battery_Insider
                 // Always shown with two decimals in toolTipCulture, so the separator does not
                 // follow the user's locale.
                 string toolTip = "Min. Value: " + allowedMin.ToString("0.00", toolTipCulture) + " | Max. Value: " + allowedMax.ToString("0.00", toolTipCulture);
-                txtDisplayPulsesPerUnit.ToolTip = toolTip;
+                txtDisplayPulsesPerUnit.ToolTip = SettingsFields[txtDisplayPulsesPerUnit.Name].registerText + Environment.NewLine + toolTip;
             }
         }
 
@@ -971,7 +971,7 @@ namespace Battery_Insider
                     else
                         tool_tip = "Min. Value: " + min.ToString("0.00", toolTipCulture) + " | Max. Value: " + max.ToString("0.00", toolTipCulture);
 
-                    control.ToolTip = tool_tip;
+                    control.ToolTip = SettingsFields[control.Name].registerText + Environment.NewLine + tool_tip;
                 }
             }
         }

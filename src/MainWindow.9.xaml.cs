@@ -319,11 +319,7 @@ public partial class MainWindow : System.Windows.Window {
 				if (cbSinglePortST.IsEnabled)
 				{
 					System.Collections.Generic.KeyValuePair<string,CalvaRo.ZALVATIAComboBoxItem> singlePortItem = GetComboBoxSelectedItemKeyValuePair(ref cbSinglePortST);
-					// The single port check compares against the literal text "A2HO1 Active Low"
-					// or "A2HO1 Active High", which differs from the "AIHO2" texts used by the
-					// other boxes for this pin. The single port setting is counted for this pin
-					// only when its selected item text is exactly one of these two strings.
-					if (singlePortItem.Value.IsEnabled && (GetComboBoxSelectedItemName(ref cbSinglePortST) == "A2HO1 Active Low" || GetComboBoxSelectedItemName(ref cbSinglePortST) == "A2HO1 Active High"))
+					if (singlePortItem.Value.IsEnabled && (GetComboBoxSelectedItemName(ref cbSinglePortST) == "AIHO2 Active Low" || GetComboBoxSelectedItemName(ref cbSinglePortST) == "AIHO2 Active High"))
 					{
 						returnRegList.Add(SettingsFields.SingleOrDefault((System.Collections.Generic.KeyValuePair<string, RegisterQuattro> p) => p.Key == cbSinglePortST.Name));
 						aiho2YellowList.Add(SettingsFields.SingleOrDefault((System.Collections.Generic.KeyValuePair<string, RegisterQuattro> p) => p.Key == cbSinglePortST.Name));

@@ -567,7 +567,7 @@ namespace Battery_Insider
             if ((!isSettingsReadOnly) && (box.SelectedItem != null)) // when inside settings update event / if combobox not empty
             {
                 // Choosing the same item again resumes fetching and leaves the field unmarked.
-                if (box.SelectedItem.ToString() == oldPeripheralsComboBoxValue)
+                if (((KeyValuePair<string, ZALVATIAComboBoxItem>)box.SelectedItem).Key == oldPeripheralsComboBoxValue)
                 {
                     settingsFetchFromBmsStoped = false;
                     return; // value same as it was.. nothing changes..
