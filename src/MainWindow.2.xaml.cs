@@ -328,14 +328,14 @@ namespace Battery_Insider
         {
             bootloaderFinished = true;
             if (BootloaderTask != null)
-                BootloaderTask.Wait(2000);
+                Task.WaitAny(new Task[] { BootloaderTask }, 2000);
             isTaskRunning = false;
             dTimerDateTime.Stop();
             BlinkTimer.Stop();
             dGUITimer.Stop();
             DataLog.enableLogging = false;
             StatusLog.enableLogging = false;
-            ModbusTask.Wait(2000);
+            Task.WaitAny(new Task[] { ModbusTask }, 2000);
             bmsInterface.Close();
         }
 
