@@ -1,26 +1,20 @@
 // Stand-in for DrWPF.Windows.Data.ObservableDictionary, an outside library that no package
 // registry serves. It holds only what this program calls: Add, the indexer and enumeration of
-// the pairs in the order they were added, telling a bound ItemsSource of each change.
+// the pairs in the order they were added, as a combo box ItemsSource.
 using System.Collections;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 
 namespace DrWPF.Windows.Data
 {
-    public class ObservableDictionary<TKey, TValue> : IEnumerable<KeyValuePair<TKey, TValue>>, INotifyCollectionChanged
+    public class ObservableDictionary<TKey, TValue> : IEnumerable<KeyValuePair<TKey, TValue>>
     {
         private readonly List<KeyValuePair<TKey, TValue>> pairs = new List<KeyValuePair<TKey, TValue>>();
-
-        public event NotifyCollectionChangedEventHandler CollectionChanged;
 
         public void Add(TKey key, TValue value)
         {
             if (IndexOf(key) >= 0)
                 throw new System.ArgumentException("An item with the same key has already been added.");
-            var pair = new KeyValuePair<TKey, TValue>(key, value);
-            pairs.Add(pair);
-            if (CollectionChanged != null)
-                CollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, pair, pairs.Count - 1));
+            pairs.Add(new KeyValuePair<TKey, TValue>(key, value));
         }
 
         public TValue this[TKey key]
