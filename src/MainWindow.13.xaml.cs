@@ -495,15 +495,18 @@ namespace Battery_Insider
             grdCriticalEvents = StackedGrid("grdCriticalEvents", txtOverVoltCutOff, txtUnderVoltCutOff, txtDischOverCurCutOff,
                 txtCharOverCurCutOff, txtOverHeatCutOff, txtLowTempCutOff, txtAutoRecovery);
 
-            txtLowVoltRed = new TextBox { Name = "txtLowVoltRed" };
-            txtHighTempRed = new TextBox { Name = "txtHighTempRed" };
+            txtLowVoltRed = SettingsTextBox("txtLowVoltRed");
+            txtHighTempRed = SettingsTextBox("txtHighTempRed");
             chBoxLowVoltRed = new CheckBox { Name = "chBoxLowVoltRed", Content = "Low Voltage Reduction" };
             chBoxHighTempRed = new CheckBox { Name = "chBoxHighTempRed", Content = "High Temperature Reduction" };
+            chBoxLowVoltRed.Click += SettingsCheckBoxClick;
+            chBoxHighTempRed.Click += SettingsCheckBoxClick;
             grdPowerReduct0 = StackedGrid("grdPowerReduct0", txtLowVoltRed, txtHighTempRed, chBoxLowVoltRed, chBoxHighTempRed);
 
-            txtReducedCharTemp = new TextBox { Name = "txtReducedCharTemp" };
-            txtRedCharCur = new TextBox { Name = "txtRedCharCur" };
+            txtReducedCharTemp = SettingsTextBox("txtReducedCharTemp");
+            txtRedCharCur = SettingsTextBox("txtRedCharCur");
             chBoxReducedCharTemp = new CheckBox { Name = "chBoxReducedCharTemp", Content = "Reduced Charging Temperature" };
+            chBoxReducedCharTemp.Click += SettingsCheckBoxClick;
             chBoxRedCharCur = new CheckBox { Name = "chBoxRedCharCur", Content = "Reduced Charging Current" };
             grdPowerReduct1 = StackedGrid("grdPowerReduct1", txtReducedCharTemp, txtRedCharCur, chBoxReducedCharTemp, chBoxRedCharCur);
 
@@ -657,8 +660,8 @@ namespace Battery_Insider
 
         /// <summary>
         /// Every text box made here gets the same focus, key, click and select-all handlers, so
-        /// they behave alike. The power-reduction and log text boxes are created directly and do
-        /// not get these handlers.
+        /// they behave alike. The log text boxes are created directly and do not get these
+        /// handlers.
         /// </summary>
         private TextBox SettingsTextBox(string name)
         {

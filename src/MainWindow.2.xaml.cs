@@ -688,7 +688,7 @@ namespace Battery_Insider
             // Peripheral settings. Pins are coded as BMS_IO, 0 meaning no pin (the internal FET or
             // disabled); bit 7 marks the active high form of an AIHO pin.
             AddSettingsComboBox(cbMode, 40, "Port Mode", itemStyle, new Dictionary<string, int>
-                { { "Single Port", 0 }, { "Dual Port", 1 } });
+                { { "Single Port", 0 }, { "Dual Port", 1 }, { "Constant power", 2 } });
             AddSettingsComboBox(cbSinglePortST, 41, "Single Port Switch Type", itemStyle, new Dictionary<string, int>
                 { { "Internal FET", 0 }, { "AIDO1", 1 }, { "AIDO2", 2 }, { "DIDO1", 3 }, { "DIDO2", 4 },
                   { "AIHO1 Active Low", 5 }, { "AIHO2 Active Low", 6 }, { "AIHO1 Active High", 0x85 }, { "AIHO2 Active High", 0x86 } });
@@ -704,7 +704,7 @@ namespace Battery_Insider
             AddSettingsComboBox(cbLoadPrechargeDuration, 38, "Precharge Duration", itemStyle, new Dictionary<string, int>
                 { { "0.5 s.", 500 }, { "1 s.", 1000 }, { "2 s.", 2000 }, { "5 s.", 5000 } });
             AddSettingsComboBox(cbChargerTypes, 30, "Charger Type", itemStyle, new Dictionary<string, int>
-                { { "Variable", (int)chargerTypes.Variable }, { "Generic CC/CV", (int)chargerTypes.Generic_CC_CV }, { "CAN", 2 } });
+                { { "Variable", (int)chargerTypes.Variable }, { "Generic CC/CV", (int)chargerTypes.Generic_CC_CV }, { "CAN", (int)chargerTypes.CAN } });
             AddSettingsComboBox(cbChargerDetection, 35, "Charger Detection Pin", itemStyle, new Dictionary<string, int>
                 { { "AIDO1", 1 }, { "AIDO2", 2 }, { "DIDO1", 3 }, { "DIDO2", 4 }, { "AIHO1", 5 }, { "AIHO2", 6 } });
             AddSettingsComboBox(cbChargerSwitchType, 33, "Charger Switch Type", itemStyle, new Dictionary<string, int>

@@ -72,11 +72,12 @@ namespace Battery_Insider
                             // "3,5" and "3.5" both parse as 3.5. Text that cannot be parsed throws
                             // FormatException, and the buffer is left partly filled.
                             double valueToBeSet = double.Parse((name as TextBox).Text.Replace(",", "."), NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite | NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture);
-                            // The scaled value is cast to ushort. With a register factor of 10, an
-                            // entry of 3.5 is sent as 35 and any fraction is dropped.
+                            // The scaled value is rounded to the nearest unit before the cast to
+                            // ushort. With a register factor of 1000, an entry of 2.01 is sent as
+                            // 2010, not as the 2009 that 2009.999... would truncate to.
                             valueToBeSet *= SettingsFields[txtBoxContent].registerFactor;
                             txBuffer[index++] = (ushort)regAddr;
-                            txBuffer[index++] = (ushort)(valueToBeSet);
+                            txBuffer[index++] = (ushort)Math.Round(valueToBeSet, MidpointRounding.AwayFromZero);
 
                         }
                         else if (regQuant == 2)
@@ -143,18 +144,17 @@ namespace Battery_Insider
                     //write checkbox to register and meta-register
                     else if (name is CheckBox)
                     {
-                        short txValue = 0;
                         regAddr = baseTxOffset + SettingsFields[txtBoxContent].startRegister;
-                        // An unchecked box is sent as 1. A checked box, or a box with an
-                        // indeterminate null state, is sent as 0.
-                        if (((name as CheckBox).IsChecked.HasValue) && ((name as CheckBox).IsChecked == false))
-                        {
-                            txValue = 1;
-                        }
-                        else
-                        {
-                            txValue = 0;
-                        }
+                        // The three reduction switches are bits 0, 1 and 2 of the protection
+                        // status register. Every other bit is sent as last read, so each edited
+                        // box writes the same whole register.
+                        int txValue = settingsWindow.protectionStatus & ~0x07;
+                        if (chBoxLowVoltRed.IsChecked == true)
+                            txValue |= 0x01;
+                        if (chBoxHighTempRed.IsChecked == true)
+                            txValue |= 0x02;
+                        if (chBoxReducedCharTemp.IsChecked == true)
+                            txValue |= 0x04;
                         txBuffer[index++] = (ushort)regAddr;
                         txBuffer[index++] = (ushort)txValue;
                     }

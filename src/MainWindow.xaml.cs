@@ -507,6 +507,20 @@ namespace Battery_Insider
 
         }
 
+        private void SettingsCheckBoxClick(object sender, RoutedEventArgs e)
+        {
+            // Only a click raises this, so setting IsChecked from a settings read is not mistaken
+            // for a user edit. The box is recorded like an edited text box and stays until upload.
+            CheckBox actionBox = (CheckBox)sender;
+            settingsFetchFromBmsStoped = true;
+            if (!ActiveSettingsFields.Contains(actionBox.Name))
+            {
+                ActiveSettingsFields.Add(actionBox.Name);
+            }
+            SettingsFields[actionBox.Name].registerComboBoxState = ComboBoxState_e.ValueSetByUser;
+            lblConfigurationStatus.Content = "Status: Configuration edited by user";
+        }
+
         private void PeripheralsComboBoxClick(object sender, EventArgs e)
         {
             ComboBox cb = (ComboBox)sender;

@@ -27,7 +27,8 @@ namespace Battery_Insider
     enum chargerTypes
     {
         Variable,
-        Generic_CC_CV
+        Generic_CC_CV,
+        CAN
     }
     /// <summary>
     /// ADBMS online packet status retrieve value from ADBMS has 12 values that need to check
