@@ -422,6 +422,7 @@ namespace Battery_Insider
         /// </summary>
         private void InitializeComponent()
         {
+            Title = "Battery Insider";
             Closing += OnMainWindowClosing;
 
             // Live data

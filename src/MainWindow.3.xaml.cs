@@ -158,8 +158,8 @@ namespace Battery_Insider
         /// <summary>
         /// Returns the dictionary key whose value equals eventCode. If several keys match, the last
         /// one in enumeration order wins. With no match, it falls back to a generic text chosen by
-        /// code range: 1..48 gives "Unknown Fault", 49..96 gives "Unknown Warning", and anything
-        /// else keeps "System Fault".
+        /// code range: 1..48 gives "Unknown Fault", 49..96 gives "Unknown Warning", 97..143 gives
+        /// "Unknown Event", and anything else keeps "System Fault".
         /// </summary>
         private string getEventMessage(Dictionary<string, int> eventMsg, byte eventCode)
         {
@@ -172,7 +172,7 @@ namespace Battery_Insider
                 retvalue = "Unknown Fault";
             else if (eventCode <= 96 && eventCode >= 49)
                 retvalue = "Unknown Warning";
-            else if (eventCode <= 96 && eventCode >= 49)
+            else if (eventCode <= 143 && eventCode >= 97)
                 retvalue = "Unknown Event";
 
             // Scans every pair with no early exit, so a later duplicate overrides an earlier one.

@@ -153,6 +153,11 @@ namespace Battery_Insider
                     {
                         item.IsEnabled = true;
                     }
+
+                    foreach (var item in grdLogCommunication.Children.OfType<CheckBox>())
+                    {
+                        item.IsEnabled = true;
+                    }
                 }
 
                 foreach (var item in grdLogFile.Children.OfType<TextBox>())
@@ -294,6 +299,14 @@ namespace Battery_Insider
                     using (TextWriter tw = new StreamWriter(StatusLog.GetStatusLogFileName(), true))
                     {
                         tw.WriteLine("Log started: " + DateTime.Now.ToString("yyyy.MM.dd  HH:mm:ss"));
+                    }
+                    if (cBoxLogAvailPorts.IsChecked == true)
+                    {
+                        StatusLog.writeLine(StatusLog.GetStatusLogFileName(), "Available ports: " + string.Join(", ", SerialPort.GetPortNames()));
+                    }
+                    if (cBoxLogActivePort.IsChecked == true)
+                    {
+                        StatusLog.writeLine(StatusLog.GetStatusLogFileName(), "Active port: " + bmsInterface.goodPort);
                     }
                     lblDataLogFilename.Content = "Data Log File Name: " + filenameTemp.ToString();
                 }
