@@ -530,7 +530,6 @@ namespace Battery_Insider
             {
                 ActiveSettingsFields.Add(actionBox.Name);
             }
-            SettingsFields[actionBox.Name].registerComboBoxState = ComboBoxState_e.ValueSetByUser;
             lblConfigurationStatus.Content = "Status: Configuration edited by user";
         }
 
