@@ -298,14 +298,15 @@ namespace Battery_Insider
             }
             catch(Exception e)
             {
-                // Only InvalidOperationException closes the port. Any other exception is swallowed
-                // and success is returned.
+                // Only InvalidOperationException closes the port. Any other exception leaves the
+                // port open but is not reported as success.
                 if(e is InvalidOperationException)
                 {
                     Close();
-                    this.portCloseReason = e_portCloseReason.timeoutCountsReached;
+                    this.portCloseReason = e_portCloseReason.ioException;
                     return e_operationStatus.ioException;
                 }
+                return e_operationStatus.otherReadException;
             }
             return e_operationStatus.success;
         }
@@ -326,13 +327,13 @@ namespace Battery_Insider
         public bool SearchForInterface(ref bool taskRunning)
         {
             this.linkStatus = e_linkStatus.searchingForPeer;
-            this.interfaceState = e_intefaceStates.searching;
             this.ComPortsList.Clear();
             // Ports are scanned only while goodPort is "None". Close sets it back to "None", so a
             // closed link triggers a fresh scan. With goodPort already set, this returns true
-            // without probing.
+            // without probing and keeps the interface state.
             if (this.goodPort == "None")
             {
+                this.interfaceState = e_intefaceStates.searching;
                 this.ComPortsList = this.getComPorts(AVAILABLE_PORTS);
                 this.CheckComPorts(ComPortsList, ref goodPort, ref taskRunning);
             }
@@ -1257,42 +1258,42 @@ namespace Battery_Insider
 
             var comList = new List<string>();
 
-            ManagementObjectSearcher search = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity");
-
-
-
-            foreach (var device in search.Get())
+            using (ManagementObjectSearcher search = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity"))
+            using (ManagementObjectCollection devices = search.Get())
             {
-                string caption = device["Name"] as string;
-                string classGuid = device["ClassGuid"] as string;
-                string deviceId = device["DeviceID"] as string;
-
-                if (classGuid != null && deviceId != null)
+                foreach (var device in devices)
                 {
-                    if (string.Equals(classGuid, "{4d36e978-e325-11ce-bfc1-08002be10318}", StringComparison.InvariantCulture))
-                    {
-                        string remoteBtAddr = null;
-                        string[] array = deviceId.Split('&');
-                        if (array.Length > 4)
-                        {
-                            // The device address is the fifth '&'-separated field of the DeviceID,
-                            // cut at the first '_'.
-                            string address = array[4].Split('_')[0];       // RSSI separator ?
-                            System.Text.RegularExpressions.Match match = regex.Match(caption);
-                            string comPort = "";
-                            // If the name holds no "(COMn)", comPort stays empty and an empty name
-                            // is still added for a non-zero address.
-                            if (match.Success)
-                            {
-                                comPort = match.Groups[1].ToString();
-                            }
+                    string caption = device["Name"] as string;
+                    string classGuid = device["ClassGuid"] as string;
+                    string deviceId = device["DeviceID"] as string;
 
-                            // A zero address is skipped. Convert.ToUInt64 throws if the field is
-                            // not hexadecimal.
-                            if (Convert.ToUInt64(address, 16) > 0)      // Address 0x000000000000 is special
+                    if (classGuid != null && deviceId != null)
+                    {
+                        if (string.Equals(classGuid, "{4d36e978-e325-11ce-bfc1-08002be10318}", StringComparison.InvariantCulture))
+                        {
+                            string remoteBtAddr = null;
+                            string[] array = deviceId.Split('&');
+                            if (array.Length > 4 && deviceId.Contains("BTHENUM"))
                             {
-                                string bluetoothName = GetBluetoothRegistryName(address);
-                                comList.Add(comPort);
+                                // The device address is the fifth '&'-separated field of the DeviceID,
+                                // cut at the first '_'.
+                                string address = array[4].Split('_')[0];       // RSSI separator ?
+                                System.Text.RegularExpressions.Match match = regex.Match(caption);
+                                string comPort = "";
+                                // If the name holds no "(COMn)", comPort stays empty and an empty name
+                                // is still added for a non-zero address.
+                                if (match.Success)
+                                {
+                                    comPort = match.Groups[1].ToString();
+                                }
+
+                                // A zero address is skipped. Convert.ToUInt64 throws if the field is
+                                // not hexadecimal.
+                                if (Convert.ToUInt64(address, 16) > 0)      // Address 0x000000000000 is special
+                                {
+                                    string bluetoothName = GetBluetoothRegistryName(address);
+                                    comList.Add(comPort);
+                                }
                             }
                         }
                     }
@@ -1333,36 +1334,38 @@ namespace Battery_Insider
         {
             List<string> btComPorts = new List<string>();
 
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity");
-
-            foreach (ManagementObject obj in searcher.Get())
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity"))
+            using (ManagementObjectCollection devices = searcher.Get())
             {
-                if (obj != null)
+                foreach (ManagementObject obj in devices)
                 {
-                    // Only devices enumerated under BTHENUM count as Bluetooth. PNPDeviceID is
-                    // assumed to be present on every entity.
-                    if (obj["PNPDeviceID"].ToString().Contains("BTHENUM"))
+                    if (obj != null)
                     {
-                        if (obj["Name"] != null)
+                        // Only devices enumerated under BTHENUM count as Bluetooth. PNPDeviceID is
+                        // assumed to be present on every entity.
+                        if (obj["PNPDeviceID"].ToString().Contains("BTHENUM"))
                         {
-                            if (obj["Name"].ToString().Contains("(COM"))
+                            if (obj["Name"] != null)
                             {
-                                // A caption such as "Device (COM7)" splits into "Device ", "COM7"
-                                // and "", so element 1 holds the port name. The "(COM" check above
-                                // ensures there are at least two elements.
-                                string[] splitted = ((string)obj["Caption"]).Split(new char[] { ')', '(' });
-                                if ((splitted.Count() > 0) )
+                                if (obj["Name"].ToString().Contains("(COM"))
                                 {
-                                    if(splitted[1].Contains("COM"))
-                                    btComPorts.Add(splitted[1]);
+                                    // A caption such as "Device (COM7)" splits into "Device ", "COM7"
+                                    // and "", so element 1 holds the port name. The "(COM" check above
+                                    // ensures there are at least two elements.
+                                    string[] splitted = ((string)obj["Caption"]).Split(new char[] { ')', '(' });
+                                    if ((splitted.Count() > 0) )
+                                    {
+                                        if(splitted[1].Contains("COM"))
+                                        btComPorts.Add(splitted[1]);
+                                    }
                                 }
                             }
-                        }
-                        else
-                        {
-                            if (obj["Caption"] != null)
+                            else
                             {
-                                Console.WriteLine("Found BT: {0}", obj["Caption"]);
+                                if (obj["Caption"] != null)
+                                {
+                                    Console.WriteLine("Found BT: {0}", obj["Caption"]);
+                                }
                             }
                         }
                     }

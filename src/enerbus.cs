@@ -257,6 +257,11 @@ namespace Battery_Insider {
                     return false;
                 }
                 if (CheckResponse(reBuffer)) {
+                    // A zero function byte is the BMS's error packet: the reset was refused.
+                    if (reBuffer[1] == 0) {
+                        enerbusStatus = "Error packet from BMS";
+                        return false;
+                    }
                     enerbusStatus = "Write successful";
                     return true;
                 }
@@ -323,9 +328,8 @@ namespace Battery_Insider {
                     tBoxR.Dispatcher.BeginInvoke(new Action(() => { tBoxR.Background = Brushes.LimeGreen; }));
                     System.Threading.Thread.Sleep(30);
                     tBoxR.Dispatcher.BeginInvoke(new Action(() => { tBoxR.Background = Brushes.DarkGreen; }));
-                    // packetsToGet is updated by every read, so a later packet with a bad CRC is
-                    // skipped and its data is lost, while the loop still moves on toward the end
-                    // of the reply.
+                    // packetsToGet is updated by every read, so a later packet with a bad CRC
+                    // ends the read with false instead of counting on from its corrupt header.
                     while (packetsToGet != 0)
                     {
                         if (!GetResponseUnknownLength(ref reBuffer, ref packetsToGet))
@@ -348,6 +352,7 @@ namespace Battery_Insider {
                         else
                         {
                             enerbusStatus = "CRC error";
+                            return false;
                         }
                     }
                     // eventsList ends up holding exactly fullDataLength bytes.
@@ -449,6 +454,11 @@ namespace Battery_Insider {
                         enerbusStatus = "No response from BMS";
                         return false;
                     }
+                    if (!CheckResponse(reBuffer))
+                    {
+                        enerbusStatus = "CRC error";
+                        return false;
+                    }
                     // The starting 64-byte array is replaced here by a copy of the first frame.
                     tempTemperatures = reBuffer.ToArray();
                     while(packetsToGet != 0)
@@ -458,8 +468,7 @@ namespace Battery_Insider {
                             enerbusStatus = "No response from BMS";
                             return false;
                         }
-                        // A later packet with a bad CRC is left out of the output, but the method
-                        // still returns true.
+                        // A later packet with a bad CRC fails the whole read.
                         if (CheckResponse(reBuffer))
                         {
                             tempTemperatures = tempTemperatures.Concat(reBuffer).ToArray();
@@ -468,6 +477,7 @@ namespace Battery_Insider {
                         else
                         {
                             enerbusStatus = "CRC error";
+                            return false;
                         }
                     }
                     temperatures = tempTemperatures;
@@ -516,6 +526,11 @@ namespace Battery_Insider {
                         enerbusStatus = "No response from BMS";
                         return false;
                     }
+                    if (!CheckResponse(reBuffer))
+                    {
+                        enerbusStatus = "CRC error";
+                        return false;
+                    }
                     tempCellsVoltages = reBuffer.ToArray();
                     while (packetsToGet != 0)
                     {
@@ -532,6 +547,7 @@ namespace Battery_Insider {
                         else
                         {
                             enerbusStatus = "CRC error";
+                            return false;
                         }
                     }
                     cellsVoltages = tempCellsVoltages;
@@ -640,7 +656,7 @@ namespace Battery_Insider {
                         enerbusStatus = "No response from BMS";
                         return false;
                     }
-                    // Unlike the temperature and voltage reads, a bad CRC on the first packet
+                    // As in the temperature and voltage reads, a bad CRC on the first packet
                     // aborts the read here.
                     if (CheckResponse(reBuffer))
                     {

@@ -431,8 +431,11 @@ namespace Battery_Insider
                     System.Buffer.BlockCopy(response, 3, Avalues, 0, response.Length - 5);
                     arrayLenght_old = response.Length - 5;
 
-                    if (!CheckResponse(response))                    
+                    if (!CheckResponse(response))
+                    {
+                        modbusStatus = "CRC error";
                         return false;
+                    }
                     
                     
                     while (packetsToGet != 0x00)
@@ -445,8 +448,8 @@ namespace Battery_Insider
                             return false;
                         }
                         
-                        // A packet with a bad CRC is skipped without failing the call, so the
-                        // returned data can be shorter than requested.
+                        // A packet with a bad CRC fails the call, so no shortened data is
+                        // returned and no packet count is taken from a corrupt header.
                         if (CheckResponse(response))
                         {
                             toResize = response.Length - 5;
@@ -456,8 +459,11 @@ namespace Battery_Insider
                             modbusStatus = "Read successful";
                             
                         }
-                        else                        
-                            modbusStatus = "CRC error";                          
+                        else
+                        {
+                            modbusStatus = "CRC error";
+                            return false;
+                        }
                     }
                     System.Array.Resize(ref Rvalues, registersCount * 2);
                     // This replaces the resized array with Avalues, so the caller gets the

@@ -343,7 +343,10 @@ namespace Battery_Insider
                 {
                     // packet.Length is now the trimmed frame size set by AddCRC, not 1024.
                     sp.Write(packet, 0, packet.Length);
-                    GetResponse(ref serviceResponse);
+                    if (GetResponse(ref serviceResponse) == false)
+                    {
+                        return false;
+                    }
                 }
                 catch (Exception ex)
                 {
