@@ -172,18 +172,19 @@ namespace CellViewComponent
                     if ((((balancingFlags >> i) & 1) == 1) == true)
                     {
                         cellVoltageDisplay = cellVoltage - balanceToVoltage;
+                        float cellBase = balanceToVoltage;
                         // Example with a limit of 0.1: a cell at 3.30 V with a target of 3.25 V
                         // gives 0.05, which is raised to 0.1; the base then drops to 3.20, so the
                         // bar still totals 3.30.
                         if (cellVoltageDisplay < minDisplayLimit)
                         {
                             cellVoltageDisplay = (float)minDisplayLimit;
-                            // This assigns to the parameter, so the lowered base is also used for
-                            // every later balancing cell in the loop.
-                            balanceToVoltage = (float)(cellVoltage - cellVoltageDisplay);
+                            // Only this cell's base is lowered; later balancing cells keep the
+                            // target.
+                            cellBase = (float)(cellVoltage - cellVoltageDisplay);
                         }
 
-                        this.chartBatVoltage.Series["voltagesNoBal"].Points.AddXY(i + 1, balanceToVoltage);
+                        this.chartBatVoltage.Series["voltagesNoBal"].Points.AddXY(i + 1, cellBase);
                         this.chartBatVoltage.Series["voltagesBal"].Points.AddXY(i + 1, cellVoltageDisplay);
                         // Points[i] exists because both series were cleared and receive exactly
                         // one point per cell, in order.
@@ -266,6 +267,9 @@ namespace CellViewComponent
             {
                 this.minPixelPosition = axis.ValueToPixelPosition(axis.Minimum);
                 this.maxPixelPosition = axis.ValueToPixelPosition(axis.Maximum);
+                // The top limit sits 10 pixels above the plot, once for all labels.
+                if (this.maxPixelPosition > 10)
+                    this.maxPixelPosition -= 10;
                 if (chart.Series["voltagesBal"].Points.Count > 0)
                 {
                     // calculate the sum of the bal and no bal voltages to determine the point position
@@ -280,8 +284,6 @@ namespace CellViewComponent
                             this.voltagePixelPosition = axis.ValueToPixelPosition(sumOfPoints);
                             // Lifts the label 20 pixels above the bar top.
                             this.voltagePixelPosition -= 20;
-                            if (this.maxPixelPosition > 10)
-                                this.maxPixelPosition -= 10;
                             // Keeps the label between the top margin and 20 pixels above the
                             // bottom of the axis.
                             if (this.voltagePixelPosition < this.maxPixelPosition)
