@@ -417,10 +417,10 @@ namespace Battery_Insider
             box.IsDropDownOpen = true;
             if (box.ToolTip != null && box.ToolTip is ToolTip)
             {
-                ((ToolTip)cbChargerSwitchType.ToolTip).PlacementTarget = box;
-                ((ToolTip)cbChargerSwitchType.ToolTip).Style = FindResource("CustomSettingsErrorTooltipStyle") as Style;
-                ((ToolTip)cbChargerSwitchType.ToolTip).Content = "IO is used by other functions, please select other IO or type";
-                ((ToolTip)cbChargerSwitchType.ToolTip).IsOpen = true;
+                ((ToolTip)box.ToolTip).PlacementTarget = box;
+                ((ToolTip)box.ToolTip).Style = FindResource("CustomSettingsErrorTooltipStyle") as Style;
+                ((ToolTip)box.ToolTip).Content = "IO is used by other functions, please select other IO or type";
+                ((ToolTip)box.ToolTip).IsOpen = true;
             }
 
         }
@@ -768,6 +768,8 @@ namespace Battery_Insider
                         {
                             
                             activeTooltipList.Remove(activeTooltipList[i]);
+                            // The next entry moved into slot i, so it is visited on this tick.
+                            i--;
                         }
                     }
                 }

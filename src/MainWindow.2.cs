@@ -39,7 +39,8 @@ namespace Battery_Insider
 
             // This unboxes SelectedItem straight into a KeyValuePair, so an item must already be
             // selected in cbLoadSwitchType. A null SelectedItem throws here. Only charger
-            // detection and charger switch type are guarded by a null check further down.
+            // detection and charger switch type may have no selection: they are guarded by a null
+            // check further down and read as nullable elsewhere, where no selection matches nothing.
             switch (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadSwitchType.SelectedItem).Key)
             {
                 // "FET" as the load switch and "Discharge FET" as precharge count as the same
@@ -70,12 +71,12 @@ namespace Battery_Insider
                         ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadSwitchType.SelectedItem, popupModes.sameIO);
                     }
 
-                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadSwitchType.SelectedItem).Key == ((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerDetection.SelectedItem).Key)    //load switch type / charger detection
+                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadSwitchType.SelectedItem).Key == ((KeyValuePair<string, ZALVATIAComboBoxItem>?)cbChargerDetection.SelectedItem)?.Key)    //load switch type / charger detection
                     {
                         ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadSwitchType.SelectedItem, popupModes.sameIO);
                     }
 
-                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadSwitchType.SelectedItem).Key == ((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerSwitchType.SelectedItem).Key)   //load switch type / charger switch type
+                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadSwitchType.SelectedItem).Key == ((KeyValuePair<string, ZALVATIAComboBoxItem>?)cbChargerSwitchType.SelectedItem)?.Key)   //load switch type / charger switch type
                     {
                         ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadSwitchType.SelectedItem, popupModes.sameIO);
                     }
@@ -107,20 +108,20 @@ namespace Battery_Insider
                     // exactly the same polarity text as the load switch type.
                     if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadSwitchType.SelectedItem).Key == ((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadPrecharge.SelectedItem).Key)    //load precharge
                     {
-                        ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadWakeup.SelectedItem, popupModes.sameIO);
+                        ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadSwitchType.SelectedItem, popupModes.sameIO);
                     }
 
                     // Charger detection also uses the bare pin name.
-                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerDetection.SelectedItem).Key == "AIHO1")   //charger detection
+                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>?)cbChargerDetection.SelectedItem)?.Key == "AIHO1")   //charger detection
                     {
-                        ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadWakeup.SelectedItem, popupModes.sameIO);
+                        ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadSwitchType.SelectedItem, popupModes.sameIO);
                     }
 
                     // This is a direct key comparison, so it matches only on identical polarity
                     // text.
-                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadSwitchType.SelectedItem).Key == ((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerSwitchType.SelectedItem).Key) //charger switch type
+                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadSwitchType.SelectedItem).Key == ((KeyValuePair<string, ZALVATIAComboBoxItem>?)cbChargerSwitchType.SelectedItem)?.Key) //charger switch type
                     {
-                        ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadWakeup.SelectedItem, popupModes.sameIO);
+                        ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadSwitchType.SelectedItem, popupModes.sameIO);
                     }
 
                     break;
@@ -139,19 +140,19 @@ namespace Battery_Insider
                     // This matches only when both keys, polarity included, are identical.
                     if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadSwitchType.SelectedItem).Key == ((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadPrecharge.SelectedItem).Key)   //load precharge
                     {
-                        ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadWakeup.SelectedItem, popupModes.sameIO);
+                        ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadSwitchType.SelectedItem, popupModes.sameIO);
                     }
 
                     // Charger detection lists AIHO2 without a polarity suffix.
-                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerDetection.SelectedItem).Key == "AIHO2")   //charger detection
+                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>?)cbChargerDetection.SelectedItem)?.Key == "AIHO2")   //charger detection
                     {
-                        ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadWakeup.SelectedItem, popupModes.sameIO);
+                        ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadSwitchType.SelectedItem, popupModes.sameIO);
                     }
 
                     // This matches only when both keys, polarity included, are identical.
-                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadSwitchType.SelectedItem).Key == ((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerSwitchType.SelectedItem).Key) //charger switch type
+                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadSwitchType.SelectedItem).Key == ((KeyValuePair<string, ZALVATIAComboBoxItem>?)cbChargerSwitchType.SelectedItem)?.Key) //charger switch type
                     {
-                        ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadWakeup.SelectedItem, popupModes.sameIO);
+                        ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadSwitchType.SelectedItem, popupModes.sameIO);
                     }
 
                     break;
@@ -180,12 +181,12 @@ namespace Battery_Insider
                         ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadWakeup.SelectedItem, popupModes.sameIO);
                     }
 
-                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadWakeup.SelectedItem).Key == ((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerDetection.SelectedItem).Key)   //load wakeup / charger detection
+                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadWakeup.SelectedItem).Key == ((KeyValuePair<string, ZALVATIAComboBoxItem>?)cbChargerDetection.SelectedItem)?.Key)   //load wakeup / charger detection
                     {
                         ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadWakeup.SelectedItem, popupModes.sameIO);
                     }
 
-                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadWakeup.SelectedItem).Key == ((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerSwitchType.SelectedItem).Key) //load wakeup / charger switch type
+                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadWakeup.SelectedItem).Key == ((KeyValuePair<string, ZALVATIAComboBoxItem>?)cbChargerSwitchType.SelectedItem)?.Key) //load wakeup / charger switch type
                     {
                         ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadWakeup.SelectedItem, popupModes.sameIO);
                     }
@@ -217,13 +218,13 @@ namespace Battery_Insider
 
                     // Charger detection shares the bare naming with wake-up, so one literal is
                     // enough here.
-                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerDetection.SelectedItem).Key == "AIHO1")   //load wakeup / charger detection
+                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>?)cbChargerDetection.SelectedItem)?.Key == "AIHO1")   //load wakeup / charger detection
                     {
                         ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadWakeup.SelectedItem, popupModes.sameIO);
                     }
 
                     // Both polarity variants of AIHO1 count as a clash with wake-up.
-                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerSwitchType.SelectedItem).Key == "AIHO1 Active Low" || ((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerSwitchType.SelectedItem).Key == "AIHO1 Active High") //load wakeup / charger switch type
+                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>?)cbChargerSwitchType.SelectedItem)?.Key == "AIHO1 Active Low" || ((KeyValuePair<string, ZALVATIAComboBoxItem>?)cbChargerSwitchType.SelectedItem)?.Key == "AIHO1 Active High") //load wakeup / charger switch type
                     {
                         ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadWakeup.SelectedItem, popupModes.sameIO);
                     }
@@ -246,14 +247,14 @@ namespace Battery_Insider
                     }
 
                     // Charger detection uses the bare "AIHO2", so it is tested with one literal.
-                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerDetection.SelectedItem).Key == "AIHO2")   //load wakeup / charger detection
+                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>?)cbChargerDetection.SelectedItem)?.Key == "AIHO2")   //load wakeup / charger detection
                     {
                         ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadWakeup.SelectedItem, popupModes.sameIO);
                     }
 
 
                     // Both polarity variants count as a clash.
-                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerSwitchType.SelectedItem).Key == "AIHO2 Active Low" || ((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerSwitchType.SelectedItem).Key == "AIHO2 Active High") //load wakeup / charger switch type
+                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>?)cbChargerSwitchType.SelectedItem)?.Key == "AIHO2 Active Low" || ((KeyValuePair<string, ZALVATIAComboBoxItem>?)cbChargerSwitchType.SelectedItem)?.Key == "AIHO2 Active High") //load wakeup / charger switch type
                     {
                         ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadWakeup.SelectedItem, popupModes.sameIO);
                     }
@@ -293,12 +294,12 @@ namespace Battery_Insider
                         ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadPrecharge.SelectedItem, popupModes.sameIO);
                     }
 
-                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadPrecharge.SelectedItem).Key == ((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerDetection.SelectedItem).Key)       //precharge / charger detection
+                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadPrecharge.SelectedItem).Key == ((KeyValuePair<string, ZALVATIAComboBoxItem>?)cbChargerDetection.SelectedItem)?.Key)       //precharge / charger detection
                     {
                         ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadPrecharge.SelectedItem, popupModes.sameIO);
                     }
 
-                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadPrecharge.SelectedItem).Key == ((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerSwitchType.SelectedItem).Key)      //precharge / charger switch type
+                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadPrecharge.SelectedItem).Key == ((KeyValuePair<string, ZALVATIAComboBoxItem>?)cbChargerSwitchType.SelectedItem)?.Key)      //precharge / charger switch type
                     {
                         ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadPrecharge.SelectedItem, popupModes.sameIO);
                     }
@@ -330,13 +331,13 @@ namespace Battery_Insider
                     }
 
                     // Charger detection uses the bare pin name.
-                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerDetection.SelectedItem).Key == "AIHO1")     //charger detection
+                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>?)cbChargerDetection.SelectedItem)?.Key == "AIHO1")     //charger detection
                     {
                         ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadPrecharge.SelectedItem, popupModes.sameIO);
                     }
 
                     // This matches only on identical key text, polarity included.
-                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadPrecharge.SelectedItem).Key == ((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerSwitchType.SelectedItem).Key)      //charger switch type       
+                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadPrecharge.SelectedItem).Key == ((KeyValuePair<string, ZALVATIAComboBoxItem>?)cbChargerSwitchType.SelectedItem)?.Key)      //charger switch type       
                     {
                         ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadPrecharge.SelectedItem, popupModes.sameIO);
                     }
@@ -362,13 +363,13 @@ namespace Battery_Insider
                     }
 
                     // Charger detection stores the bare "AIHO2".
-                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerDetection.SelectedItem).Key == "AIHO2")   //charger detection
+                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>?)cbChargerDetection.SelectedItem)?.Key == "AIHO2")   //charger detection
                     {
                         ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadPrecharge.SelectedItem, popupModes.sameIO);
                     }
 
                     // This matches only on identical key text, polarity included.
-                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadPrecharge.SelectedItem).Key == ((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerSwitchType.SelectedItem).Key)  //charger switch type
+                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadPrecharge.SelectedItem).Key == ((KeyValuePair<string, ZALVATIAComboBoxItem>?)cbChargerSwitchType.SelectedItem)?.Key)  //charger switch type
                     {
                         ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbLoadPrecharge.SelectedItem, popupModes.sameIO);
                     }
@@ -409,7 +410,7 @@ namespace Battery_Insider
                             ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerDetection.SelectedItem, popupModes.sameIO);
                         }
 
-                        if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerDetection.SelectedItem).Key == ((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerSwitchType.SelectedItem).Key)      //charger detection / charger switch type
+                        if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerDetection.SelectedItem).Key == ((KeyValuePair<string, ZALVATIAComboBoxItem>?)cbChargerSwitchType.SelectedItem)?.Key)      //charger detection / charger switch type
                         {
                             ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerDetection.SelectedItem, popupModes.sameIO);
                         }
@@ -445,7 +446,7 @@ namespace Battery_Insider
                         }
 
                         // Both polarity variants count as a clash with charger detection.
-                        if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerSwitchType.SelectedItem).Key == "AIHO1 Active Low" || ((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerSwitchType.SelectedItem).Key == "AIHO1 Active High") //charger switch type
+                        if (((KeyValuePair<string, ZALVATIAComboBoxItem>?)cbChargerSwitchType.SelectedItem)?.Key == "AIHO1 Active Low" || ((KeyValuePair<string, ZALVATIAComboBoxItem>?)cbChargerSwitchType.SelectedItem)?.Key == "AIHO1 Active High") //charger switch type
                         {
                             ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerDetection.SelectedItem, popupModes.sameIO);
                         }
@@ -474,7 +475,7 @@ namespace Battery_Insider
                         }
 
                         // Both polarity variants count as a clash.
-                        if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerSwitchType.SelectedItem).Key == "AIHO2 Active Low" || ((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerSwitchType.SelectedItem).Key == "AIHO2 Active High") //charger switch type
+                        if (((KeyValuePair<string, ZALVATIAComboBoxItem>?)cbChargerSwitchType.SelectedItem)?.Key == "AIHO2 Active Low" || ((KeyValuePair<string, ZALVATIAComboBoxItem>?)cbChargerSwitchType.SelectedItem)?.Key == "AIHO2 Active High") //charger switch type
                         {
                             ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerDetection.SelectedItem, popupModes.sameIO);
                         }
@@ -517,7 +518,7 @@ namespace Battery_Insider
                                 ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerSwitchType.SelectedItem, popupModes.sameIO);
                             }
 
-                            if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerSwitchType.SelectedItem).Key == ((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerDetection.SelectedItem).Key)      //charger switch type / charger detection
+                            if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerSwitchType.SelectedItem).Key == ((KeyValuePair<string, ZALVATIAComboBoxItem>?)cbChargerDetection.SelectedItem)?.Key)      //charger switch type / charger detection
                             {
                                 ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerSwitchType.SelectedItem, popupModes.sameIO);
                             }
@@ -554,7 +555,7 @@ namespace Battery_Insider
                             }
 
                             // Charger detection stores the bare pin name.
-                            if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerDetection.SelectedItem).Key == "AIHO1")     //charger detection / charger switch type
+                            if (((KeyValuePair<string, ZALVATIAComboBoxItem>?)cbChargerDetection.SelectedItem)?.Key == "AIHO1")     //charger detection / charger switch type
                             {
                                 ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerSwitchType.SelectedItem, popupModes.sameIO);
                             }
@@ -587,7 +588,7 @@ namespace Battery_Insider
                             }
 
                             // Charger detection stores the bare "AIHO2".
-                            if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerDetection.SelectedItem).Key == "AIHO2")   //charger detection / charger switch type 
+                            if (((KeyValuePair<string, ZALVATIAComboBoxItem>?)cbChargerDetection.SelectedItem)?.Key == "AIHO2")   //charger detection / charger switch type 
                             {
                                 ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerSwitchType.SelectedItem, popupModes.sameIO);
                             }
@@ -621,7 +622,7 @@ namespace Battery_Insider
                         ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbDisplaySpeedSensorInput.SelectedItem, popupModes.sameIO);
                     }
 
-                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbDisplaySpeedSensorInput.SelectedItem).Key == ((KeyValuePair<string, ZALVATIAComboBoxItem>)cbChargerDetection.SelectedItem).Key)      //speed sensor input / charger detection
+                    if (((KeyValuePair<string, ZALVATIAComboBoxItem>)cbDisplaySpeedSensorInput.SelectedItem).Key == ((KeyValuePair<string, ZALVATIAComboBoxItem>?)cbChargerDetection.SelectedItem)?.Key)      //speed sensor input / charger detection
                     {
                         ShowPopup((KeyValuePair<string, ZALVATIAComboBoxItem>)cbDisplaySpeedSensorInput.SelectedItem, popupModes.sameIO);
                     }

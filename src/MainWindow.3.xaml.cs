@@ -128,13 +128,14 @@ namespace Battery_Insider
             catch (Exception ex)
             {
                 // Only the first failure since the flag was last cleared gets past this check; the
-                // report string built below is not used afterwards.
+                // report string built below goes to the debug output.
                 if (lorratoError[15] == false)
                     lorratoError[15] = true;
                 else
                     return;
 
                 string errorReport = "Tomo Error timer'yje-settings refresh1: " + ex.Message;
+                CalvaRo.CommonFunctions.DebugPrint(errorReport);
             }
         }
 
@@ -751,8 +752,8 @@ namespace Battery_Insider
                 switch (quantity)
                 {
                     case 1: //uint
-                        // quantity is already 1 in this case, so the first branch is never taken.
-                        if (quantity == 6 || quantity == 28)
+                        // Battery capacity (register 6) and new SOC (register 28) are unsigned.
+                        if (start == 6 || start == 28)
                         {
                             minInt = (int)(ushort)minSettingsValues[start];
                             maxInt = (int)(ushort)(maxSettingsValues[start] & 0xFFFF);
@@ -764,10 +765,9 @@ namespace Battery_Insider
                         }
                         break;
                     case 2: //int
-                        // Example: low 0x86A0 and high 0x0001 combine to 100000. The min, unlike
-                        // the max, is not masked, so a negative short low word sign-extends and
-                        // overwrites the high bits.
-                        minInt = (int)(minSettingsValues[start] | (minSettingsValues[start + 1] << 16));
+                        // Example: low 0x86A0 and high 0x0001 combine to 100000. Both low words
+                        // are masked, so a low word with its top bit set does not sign-extend.
+                        minInt = (int)(minSettingsValues[start] & 0xFFFF | (minSettingsValues[start + 1] << 16));
                         maxInt = (int)(maxSettingsValues[start] & 0xFFFF | (maxSettingsValues[start + 1] << 16));
                         if (controlElementName == "txtDisplayPulsesPerUnit")
                         {
@@ -777,17 +777,20 @@ namespace Battery_Insider
                                 case "Kilometers":
                                     break;
                                 case "Meters":
-                                    // Only the maximum is converted to the selected unit; the
-                                    // minimum stays in per-kilometre units.
+                                    // Both limits are converted to the selected unit.
+                                    minInt = (int)Math.Round((float)(minInt / 1000.0f), 0, MidpointRounding.AwayFromZero);
                                     maxInt = (int)Math.Round((float)(maxInt / 1000.0f), 0, MidpointRounding.AwayFromZero);
                                     break;
                                 case "Feet":
+                                    minInt = (int)Math.Round((float)(minInt / 3281.0f), 0, MidpointRounding.AwayFromZero);
                                     maxInt = (int)Math.Round((float)(maxInt / 3281.0f), 0, MidpointRounding.AwayFromZero);
                                     break;
                                 case "Miles":
+                                    minInt = (int)Math.Round((float)(minInt * 1.609344f), 0, MidpointRounding.AwayFromZero);
                                     maxInt = (int)Math.Round((float)(maxInt * 1.609344f), 0, MidpointRounding.AwayFromZero);
                                     break;
                                 case "Yards":
+                                    minInt = (int)Math.Round((float)(minInt / 1093.0f), 0, MidpointRounding.AwayFromZero);
                                     maxInt = (int)Math.Round((float)(maxInt / 1093.0f), 0, MidpointRounding.AwayFromZero);
                                     break;
                                 #endregion

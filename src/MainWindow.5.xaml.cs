@@ -82,12 +82,10 @@ namespace Battery_Insider
                         }
                         else if (regQuant == 2)
                         {
-                            // The value is truncated to an integer before the factor is applied. A
-                            // factor with a fraction is also truncated by the uint cast on the
-                            // next line.
-                            uint valueToBeSet = (uint)double.Parse((name as TextBox).Text.Replace(",", "."), NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite | NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture);
+                            // The factor is applied before the value is rounded to an integer, as
+                            // for one-register fields, so 2.5 with a factor of 10 is sent as 25.
+                            uint valueToBeSet = (uint)Math.Round(double.Parse((name as TextBox).Text.Replace(",", "."), NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite | NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture) * SettingsFields[txtBoxContent].registerFactor, MidpointRounding.AwayFromZero);
                             //if current field is distanceUnit value, take to be sent from current ComboBox
-                            valueToBeSet *= (uint)SettingsFields[txtBoxContent].registerFactor;
                             if (txtBoxContent == "txtDisplayPulsesPerUnit")
                             {
                                 valueToBeSet = settingsWindow.GetPulsesPerKilometer(SettingsFields.SingleOrDefault(p => p.Key == txtDisplayPulsesPerUnit.Name), ref maxSettingsValues, GetComboBoxSelectedItemName(ref cbDisplayDistanceUnit), valueToBeSet);

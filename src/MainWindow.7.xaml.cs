@@ -226,8 +226,8 @@ namespace Battery_Insider
 				if (!this.SettingsFields["cbLoadPrecharge"].comboBoxItems["Discharge FET"].IsEnabled && ((KeyValuePair<string, CalvaRo.ZALVATIAComboBoxItem>)this.cbChargerSwitchType.SelectedItem).Key != "Charge FET")
 					this.SettingsFields["cbLoadPrecharge"].comboBoxItems["Discharge FET"].IsEnabled = true;
 				// An output is not re-enabled while it is the current selection, and only when the
-				// pin is free. The High variants of AIHO1 and AIHO2 are not re-enabled in this
-				// path.
+				// pin is free. The Active Low and Active High variants share one pin, so they are
+				// re-enabled together.
 				if (((KeyValuePair<string, CalvaRo.ZALVATIAComboBoxItem>)this.cbLoadPrecharge.SelectedItem).Key != "AIDO1" && this.Is_IO_Available(BMS_IO.AIDO1))
 					this.SettingsFields["cbLoadPrecharge"].comboBoxItems["AIDO1"].IsEnabled = true;
 				if (((KeyValuePair<string, CalvaRo.ZALVATIAComboBoxItem>)this.cbLoadPrecharge.SelectedItem).Key != "AIDO2" && this.Is_IO_Available(BMS_IO.AIDO2))
@@ -237,9 +237,15 @@ namespace Battery_Insider
 				if (((KeyValuePair<string, CalvaRo.ZALVATIAComboBoxItem>)this.cbLoadPrecharge.SelectedItem).Key != "DIDO2" && this.Is_IO_Available(BMS_IO.DIDO2))
 					this.SettingsFields["cbLoadPrecharge"].comboBoxItems["DIDO2"].IsEnabled = true;
 				if (((KeyValuePair<string, CalvaRo.ZALVATIAComboBoxItem>)this.cbLoadPrecharge.SelectedItem).Key != "AIHO1 Active Low" && ((KeyValuePair<string, CalvaRo.ZALVATIAComboBoxItem>)this.cbLoadPrecharge.SelectedItem).Key != "AIHO1 Active High" && this.Is_IO_Available(BMS_IO.AIHO1))
+				{
 					this.SettingsFields["cbLoadPrecharge"].comboBoxItems["AIHO1 Active Low"].IsEnabled = true;
+					this.SettingsFields["cbLoadPrecharge"].comboBoxItems["AIHO1 Active High"].IsEnabled = true;
+				}
 				if (((KeyValuePair<string, CalvaRo.ZALVATIAComboBoxItem>)this.cbLoadPrecharge.SelectedItem).Key != "AIHO2 Active Low" && ((KeyValuePair<string, CalvaRo.ZALVATIAComboBoxItem>)this.cbLoadPrecharge.SelectedItem).Key != "AIHO2 Active High" && this.Is_IO_Available(BMS_IO.AIHO2))
+				{
 					this.SettingsFields["cbLoadPrecharge"].comboBoxItems["AIHO2 Active Low"].IsEnabled = true;
+					this.SettingsFields["cbLoadPrecharge"].comboBoxItems["AIHO2 Active High"].IsEnabled = true;
+				}
 			}
 		}
 

@@ -177,13 +177,13 @@ namespace Battery_Insider
         /// <summary>
         /// Marks the box red, opens its drop-down and shows the low-power error tooltip if its
         /// current selection was just disabled. flag makes this happen at most once per box until
-        /// the caller resets it. A null SelectedItem fails the cast to KeyValuePair.
+        /// the caller resets it. A box with no selection is skipped.
         /// </summary>
         private void checkLowPowerAwailability(ref bool flag, ref ComboBox box)
         {
             if (!flag)
             {
-                if (!((KeyValuePair<string, ZALVATIAComboBoxItem>)box.SelectedItem).Value.IsEnabled)
+                if (box.SelectedItem != null && !((KeyValuePair<string, ZALVATIAComboBoxItem>)box.SelectedItem).Value.IsEnabled)
                 {
                     var toolTip = new ToolTip();
                     // The tab switch is queued on the dispatcher rather than done right away, so
