@@ -121,6 +121,13 @@ namespace Battery_Insider
                 {
                     MessageBox.Show("Something went wrong, please check connection! " + error.Message.ToString(), "Warning!");
                     isTaskRunning = true;
+                    // The port is handed back as on the normal path, so a polling loop waiting
+                    // on _interfaceLocker goes on.
+                    needInterface = false;
+                    lock (_interfaceLocker)
+                    {
+                        Monitor.Pulse(_interfaceLocker);
+                    }
                     // After an exception polling is restarted in the same way, so a failed upload
                     // does not leave the window without live data.
                     if ((ModbusTask.IsCompleted))
@@ -239,6 +246,9 @@ namespace Battery_Insider
                         // exactly packetCount chunks. For example, 2500 bytes with a chunk size of
                         // 1024 give 3 chunks, and the last chunk holds 452 bytes.
                         System.Array.Resize(ref choppedFile, packetCount);
+                        // A file that could not be read gives no chunks, and no update is started.
+                        if (packetCount == 0)
+                            return;
 
                         // An earlier bootloader task is stopped by setting bootloaderFinished and
                         // is waited for before a new one starts. The flag is then cleared so the
@@ -476,20 +486,21 @@ namespace Battery_Insider
                     {
                         // Lines are applied one at a time. An exception, such as a value that is
                         // not a number, stops the loading at that line. Lines already applied are
-                        // kept, and the status still reports that the file was loaded.
+                        // kept, the user is told, and the status does not report a load.
                         while (reader.Peek() >= 0)
                         {
                             processConfigLine(reader.ReadLine());
                         }
                     }
+                    lblConfigurationStatus.Content = "Status: Configuration loaded from file";
                 }
                 catch (Exception exception)
                 {
                     Console.WriteLine("The process failed: {0}", exception.ToString());
+                    MessageBox.Show("Battery Insider was unable to load configuration: " + exception.Message);
                 }
 
                 reportIOMultipleUsage();
-                lblConfigurationStatus.Content = "Status: Configuration loaded from file";
             }
             else
             {
@@ -578,8 +589,9 @@ namespace Battery_Insider
                     }
                     lblConfigurationStatus.Content = "Status: Configuration saved to file";
                 }
-                catch
+                catch (Exception exception)
                 {
+                    MessageBox.Show("Battery Insider was unable to save configuration: " + exception.Message);
                 }
             }
             else
@@ -904,6 +916,8 @@ namespace Battery_Insider
             else
             {
                 lblLastEvent.Content = lastEventMessage.Substring(0, 35) + "...";
+                // Removed first, so repeated updates keep one subscription.
+                lblLastEvent.PreviewMouseLeftButtonDown -= LastEventClick;
                 lblLastEvent.PreviewMouseLeftButtonDown += LastEventClick;
                 ToolTipService.SetIsEnabled(lblLastEvent, true);
                 lblLastEvent.Cursor = Cursors.Hand;

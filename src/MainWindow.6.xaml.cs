@@ -50,7 +50,8 @@ namespace Battery_Insider
                             // while it is still running.
                             bmsInterface.SearchForInterface(ref isTaskRunning);
                         }
-                        bmsInterface.linkStatus = CommunicationInterface.e_linkStatus.up;
+                        if (bmsInterface.IsOpen && bmsInterface.goodPort != "None")
+                            bmsInterface.linkStatus = CommunicationInterface.e_linkStatus.up;
                     }
                     catch (Exception) { if (!lorratoError[1]) { lorratoError[1] = true; } }
                     // A unit found in bootloader has no valid identity, so the labels are reset to
@@ -103,6 +104,7 @@ namespace Battery_Insider
                                 }
                                 AutoResetEvent are = new AutoResetEvent(false);
                                 are.WaitOne(1000);
+                                are.Dispose();
                             }
                         }
 

@@ -129,17 +129,19 @@ namespace Battery_Insider
             try
             {
                 // The file is opened with FileMode.Open, so a missing file throws and is reported
-                // by the catch below instead of being created.
-                using (BinaryReader stream = new BinaryReader(File.Open(fileName, FileMode.Open)))
+                // by the catch below instead of being created. Read access is enough, so a
+                // read-only file opens too.
+                using (BinaryReader stream = new BinaryReader(File.Open(fileName, FileMode.Open, FileAccess.Read, FileShare.Read)))
                 {
+                    // A file that does not fit in the chunks is refused; the catch below shows why.
+                    if (stream.BaseStream.Length > (long)maxChunkSize * maxChunkCount)
+                        throw new IOException("The file is larger than " + (maxChunkSize * maxChunkCount) + " bytes");
 
                     // read position to the beginning of the file
                     stream.BaseStream.Position = 0;
 
-                    // The outer while only repeats if the inner for runs through all maxChunkCount
-                    // chunks without reaching the end; bytes past maxChunkSize * maxChunkCount
-                    // (128 * 1024 = 131072 with the constants) then overwrite the chunks from the
-                    // start.
+                    // Larger files are refused above, so the inner for reaches the end before it
+                    // runs out of chunks and the outer while does not repeat.
                     while (stream.BaseStream.Position != stream.BaseStream.Length)
                     {
                         for (i = 0; i < maxChunkCount; i++)
@@ -513,7 +515,8 @@ namespace Battery_Insider
                     }
                     catch
                     {
-                        // no answer from BMS
+                        // no answer from BMS: the link failed, so the update ends here.
+                        exitLoop = true;
                         Thread.Sleep(100);
                         Dispatcher.BeginInvoke(new System.Action(() =>
                         {

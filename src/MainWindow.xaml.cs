@@ -236,8 +236,8 @@ namespace Battery_Insider
                     string filenameTemp = txtDataFileName.Text;
 
                     // Assumes the name ends in a four-character extension; a name shorter than
-                    // four characters makes Remove throw, and the empty catch below then skips
-                    // creating the log file while logging stays enabled.
+                    // four characters makes Remove throw, and the catch below reports it and
+                    // stops logging again.
                     filenameTemp = filenameTemp.Remove(filenameTemp.Length - 4, 4);
                     // The date suffix makes a new file per day, e.g. "data.csv" on 2024 becomes
                     // "data_yyyy.MM.dd.csv" with today's date.
@@ -310,9 +310,12 @@ namespace Battery_Insider
                     }
                     lblDataLogFilename.Content = "Data Log File Name: " + filenameTemp.ToString();
                 }
-                catch
+                catch (Exception exception)
                 {
-
+                    MessageBox.Show("Battery Insider was unable to start logging: " + exception.Message);
+                    // The button now reads "Stop Logging", so this runs the stop branch and
+                    // unlocks the log boxes.
+                    btnStartLog_Click(sender, e);
                 }
 
             }
@@ -333,13 +336,14 @@ namespace Battery_Insider
                     // A lone "-" or blank text is not a number yet, so parsing is skipped to avoid
                     // a FormatException while typing.
                     string tempString = ((TextBox)sender).Text.Replace(" ", "");
-                    if ((tempString != "-") && (!string.IsNullOrEmpty(tempString)))
+                    // Commas are turned into points and parsed with the invariant culture, so
+                    // "3,5" and "3.5" both give 3.5 regardless of the system locale. This value
+                    // is the baseline that the leave handler compares against and restores
+                    // after an out-of-range entry. Text that is not a number sets no baseline.
+                    double enteredValue;
+                    if ((tempString != "-") && (!string.IsNullOrEmpty(tempString)) && double.TryParse(((TextBox)sender).Text.Replace(",", "."), NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite | NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out enteredValue))
                     {
-                        // Commas are turned into points and parsed with the invariant culture, so
-                        // "3,5" and "3.5" both give 3.5 regardless of the system locale. This
-                        // value is the baseline that the leave handler compares against and
-                        // restores after an out-of-range entry.
-                        activeTextBoxValue = double.Parse(((TextBox)sender).Text.Replace(",", "."), NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite | NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture);
+                        activeTextBoxValue = enteredValue;
                         settingsChanged = true;
                     }
                 }
@@ -516,6 +520,14 @@ namespace Battery_Insider
             catch(Exception ex)
             {
                 String error = ex.Message;
+                // Text that cannot be parsed is handled like an out-of-range value, and fetching
+                // resumes when no field holds an edit.
+                ((TextBox)sender).Background = new SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 255, 0, 0));
+                setTextBoxBlink((TextBox)sender, 1000, activeTextBoxValue);
+                if (ActiveSettingsFields.Count == 0)
+                {
+                    settingsFetchFromBmsStoped = false;
+                }
             }
 
         }
