@@ -73,7 +73,7 @@ namespace Battery_Insider
         {
             unknown, timeoutCountsReached, ioException, programClose, noResponseWhileSearching
         };
-        private e_portCloseReason portCloseReason = new e_portCloseReason();
+        private e_portCloseReason portCloseReason = e_portCloseReason.unknown;
 
         public static readonly object _locker = new object();
         private volatile bool usbSerialPortFound = false;
@@ -99,7 +99,7 @@ namespace Battery_Insider
             this.linkStatus = e_linkStatus.down;
             // The dispatcher of the creating thread is kept for the label updates in
             // CheckComPorts, so the object must be constructed on the UI thread.
-            this.mainWindowDispatcher = Dispatcher.CurrentDispatcher; ;
+            this.mainWindowDispatcher = Dispatcher.CurrentDispatcher;
         }
 
         /// <summary>
@@ -650,20 +650,20 @@ namespace Battery_Insider
                     {
                         if (this.linkStatus != e_linkStatus.searchingForPeer)
                         {
-                            this.subsequentTimeoutsCount = (ushort)(this.subsequentTimeoutsCount + 1);
+                            this.subsequentTimeoutsCount++;
                             // Timeouts are counted only once a peer has been found; during a
                             // search every port is expected to be silent, so searching never marks
                             // the link lost. The 20th timeout in a row marks the link as lost, and
                             // the 61st closes the port. A successful send never resets the
                             // counter; only a successful ReceiveData or ReadByte does, or Open or
                             // Close.
-                            if (this.subsequentTimeoutsCount > 60)
+                            if (this.subsequentTimeoutsCount > CommonConstants.MAX_ALLOWED_SUBSEQUENT_TIMEOUT)
                             {
                                 Close();
                                 this.portCloseReason = e_portCloseReason.timeoutCountsReached;
                                 return e_operationStatus.timeoutsCountReached;
                             }
-                            else if (this.subsequentTimeoutsCount == 20)
+                            else if (this.subsequentTimeoutsCount == CommonConstants.LINK_LOST_SUBSEQUENT_TIMEOUT)
                             {
                                 this.linkStatus = e_linkStatus.lost;
                             }
@@ -738,18 +738,18 @@ namespace Battery_Insider
                     {
                         if (this.linkStatus != e_linkStatus.searchingForPeer)
                         {
-                            this.subsequentTimeoutsCount = (ushort)(this.subsequentTimeoutsCount + 1);
+                            this.subsequentTimeoutsCount++;
                             // Same thresholds as in SendData: the 20th timeout in a row sets the
                             // link to lost, and the 61st closes the port with reason
                             // timeoutCountsReached. Because the port closes at 61, the ushort
                             // counter can never wrap.
-                            if (this.subsequentTimeoutsCount > 60)
+                            if (this.subsequentTimeoutsCount > CommonConstants.MAX_ALLOWED_SUBSEQUENT_TIMEOUT)
                             {
                                 Close();
                                 this.portCloseReason = e_portCloseReason.timeoutCountsReached;
                                 return e_operationStatus.timeoutsCountReached;
                             }
-                            else if (this.subsequentTimeoutsCount == 20)
+                            else if (this.subsequentTimeoutsCount == CommonConstants.LINK_LOST_SUBSEQUENT_TIMEOUT)
                             {
                                 this.linkStatus = e_linkStatus.lost;
                             }
@@ -824,17 +824,17 @@ namespace Battery_Insider
                     {
                         if (this.linkStatus != e_linkStatus.searchingForPeer)
                         {
-                            this.subsequentTimeoutsCount = (ushort)(this.subsequentTimeoutsCount + 1);
-                            // Same counting rule as ReceiveData. ProbeGetResponse and GetResponse1
-                            // call this once per byte, so one silent frame adds only one timeout,
-                            // because they stop at the first one.
-                            if (this.subsequentTimeoutsCount > 60)
+                            this.subsequentTimeoutsCount++;
+                            // Same counting rule as ReceiveData. ProbeGetResponse and
+                            // GetResponseSkippingZero call this once per byte, so one silent frame
+                            // adds only one timeout, because they stop at the first one.
+                            if (this.subsequentTimeoutsCount > CommonConstants.MAX_ALLOWED_SUBSEQUENT_TIMEOUT)
                             {
                                 Close();
                                 this.portCloseReason = e_portCloseReason.timeoutCountsReached;
                                 return e_operationStatus.timeoutsCountReached;
                             }
-                            else if (this.subsequentTimeoutsCount == 20)
+                            else if (this.subsequentTimeoutsCount == CommonConstants.LINK_LOST_SUBSEQUENT_TIMEOUT)
                             {
                                 this.linkStatus = e_linkStatus.lost;
                             }
@@ -883,40 +883,40 @@ namespace Battery_Insider
             foreach (var port in usbPortNames)
             {
                 // Item2 is the number of probe attempts for the port, not a baud rate. USB ports
-                // get 4 attempts; Bluetooth ports get 10 at line 841.
-                foundPorts.Add(new Tuple<string, byte>(port, 4));
+                // get PORT_REQUEST_NUM attempts; Bluetooth ports get BT_PORT_REQUEST_NUM below.
+                foundPorts.Add(new Tuple<string, byte>(port, CommonConstants.PORT_REQUEST_NUM));
             }
 
             foreach (var port in goodBluetoothNames)
             {
-                foundPorts.Add(new Tuple<string, byte>(port, 10));
+                foundPorts.Add(new Tuple<string, byte>(port, CommonConstants.BT_PORT_REQUEST_NUM));
             }
 
             return foundPorts;
         }
 
-        private bool CheckComPorts(List<Tuple<string, byte>> portNames, ref string availablePort, ref bool taskRunnig)
+        private bool CheckComPorts(List<Tuple<string, byte>> portNames, ref string availablePort, ref bool taskRunning)
         {
             // try all available ports, set available port value to goodPort if available
-            foreach (var portAndBaud in portNames)
+            foreach (var portAndAttempts in portNames)
             {
-                if (taskRunnig == false)
+                if (taskRunning == false)
                     break;
-                if (portAndBaud == null)
+                if (portAndAttempts == null)
                     return false;
                 // if attempts to read from a bootloader are 0, set it to 1 (bootloader doesn't have timeout)
-                byte attempts = portAndBaud.Item2;
+                byte attempts = portAndAttempts.Item2;
                 if (attempts < 1)
                     attempts = 1;
                 // try to open the port and check if there is a BMS
-                if (Open(portAndBaud.Item1.ToString(), e_interfaceType.serialPort))
+                if (Open(portAndAttempts.Item1.ToString(), e_interfaceType.serialPort))
                 {
                     for (byte i = 0; i < attempts; i++)
                     {
                         //if in app then do Modbus
-                        if (taskRunnig == true && ModbusProbe() == true)
+                        if (taskRunning == true && ModbusProbe() == true)
                         {
-                            availablePort = portAndBaud.Item1;
+                            availablePort = portAndAttempts.Item1;
                             goodPort = this.openPort;
                             
                             try
@@ -940,11 +940,11 @@ namespace Battery_Insider
                             
                             return true;
                         }
-                        if (taskRunnig == false)
+                        if (taskRunning == false)
                             break;
                         // try to talk ZALVATIA if in app failed
                         string volts = null;
-                        if (ZalvatiaProbe(1, ref volts) == true)
+                        if (ZalvatiaProbe(CommonConstants.BOOT_SLAVE_ADDR, ref volts) == true)
                         {
                             goodPort = this.openPort;
 
@@ -995,7 +995,7 @@ namespace Battery_Insider
                 }
 
                 //read 2 holding registers from address 0
-                byte[] txBuffer = new byte[] { 0x01, 0x03, 0x00, 0x00, 0x00, 0x02, 0x00, 0x00 };
+                byte[] txBuffer = new byte[] { CommonConstants.MODBUS_SLAVE_ADDR, 0x03, 0x00, 0x00, 0x00, 0x02, 0x00, 0x00 };
                 byte[] crc = new byte[2];
                 // The CRC is computed over the request and written into its last two bytes, low
                 // index first, as the 2-byte placeholder at indices 6 and 7 expects.
@@ -1061,8 +1061,8 @@ namespace Battery_Insider
 
         public bool ZalvatiaProbe(int slaveAddr, ref string status)
         {
-            byte[] txBuffer = new byte[1024];
-            byte[] rxBuffer = new byte[6];
+            byte[] txBuffer = new byte[CommonConstants.MAX_FIRMWARE_PACKET];
+            byte[] rxBuffer = new byte[CommonConstants.ACK_LENGTH];
             // Command id high part 0 with start and end flags set makes a single-frame command.
             int cmdIdHigh = 0;
             int txLength = 0;
@@ -1072,7 +1072,7 @@ namespace Battery_Insider
             if (IsOpen)
             {
                 //make ZALVATIA command
-                zalvatiaProtocol.AddDataLinkHeader(5, 0, slaveAddr, ref txBuffer, ref txLength);
+                zalvatiaProtocol.AddDataLinkHeader(5, CommonConstants.PC_ADDRESS, slaveAddr, ref txBuffer, ref txLength);
                 zalvatiaProtocol.AddTransportHeader(5, cmdIdHigh, startFlag, endFlag, ref txBuffer, ref txLength);
                 zalvatiaProtocol.AddCRC(ref txBuffer, ref txLength);
 
@@ -1091,7 +1091,7 @@ namespace Battery_Insider
                     }
 
                     // The first read expects 6 bytes, which is the acknowledgement frame.
-                    if(GetResponse1(ref rxBuffer) == false)
+                    if(GetResponseSkippingZero(ref rxBuffer) == false)
                     {
                         return false;
                     }
@@ -1106,14 +1106,14 @@ namespace Battery_Insider
                 // The reply counts as an acknowledgement only if its CRC matches, its link prefix
                 // is 4, and its source ID equals the slave address that was asked. Anything else
                 // is treated as a CRC error or a NACK.
-                if (zalvatiaProtocol.CheckResponseCRC(rxBuffer) == true && zalvatiaProtocol.getLinkInfoPrefix(rxBuffer) == (byte)4 && zalvatiaProtocol.getLinkSourceID(rxBuffer) == (byte)slaveAddr)
+                if (zalvatiaProtocol.CheckResponseCRC(rxBuffer) == true && zalvatiaProtocol.getLinkInfoPrefix(rxBuffer) == CommonConstants.ACK_LSB_NIBBLE && zalvatiaProtocol.getLinkSourceID(rxBuffer) == (byte)slaveAddr)
                 {
                     CalvaRo.CommonFunctions.DebugPrint("Write successful");
                     //if ACKed then get rest of status
-                    Array.Resize<byte>(ref rxBuffer, 22);
+                    Array.Resize<byte>(ref rxBuffer, CommonConstants.STATUS_LENGTH);
                     try
                     {
-                        if(GetResponse1(ref rxBuffer) == false)
+                        if(GetResponseSkippingZero(ref rxBuffer) == false)
                         {
                             return false;
                         }
@@ -1153,7 +1153,7 @@ namespace Battery_Insider
 
         private bool ProbeGetResponse(ref byte[] response)
         {
-            e_operationStatus status = new e_operationStatus();
+            e_operationStatus status = e_operationStatus.notSet;
 
             // Any status other than success stops the read at the first failed byte and reports
             // failure.
@@ -1189,9 +1189,9 @@ namespace Battery_Insider
 
         }
 
-        private bool GetResponse1(ref byte[] response)
+        private bool GetResponseSkippingZero(ref byte[] response)
         {
-            e_operationStatus status = new e_operationStatus();
+            e_operationStatus status = e_operationStatus.notSet;
             try
             {
                 int i = 0;
@@ -1272,12 +1272,12 @@ namespace Battery_Insider
                         if (string.Equals(classGuid, "{4d36e978-e325-11ce-bfc1-08002be10318}", StringComparison.InvariantCulture))
                         {
                             string remoteBtAddr = null;
-                            string[] array = deviceId.Split('&');
-                            if (array.Length > 4 && deviceId.Contains("BTHENUM"))
+                            string[] deviceIdParts = deviceId.Split('&');
+                            if (deviceIdParts.Length > 4 && deviceId.Contains("BTHENUM"))
                             {
                                 // The device address is the fifth '&'-separated field of the DeviceID,
                                 // cut at the first '_'.
-                                string address = array[4].Split('_')[0];       // RSSI separator ?
+                                string address = deviceIdParts[4].Split('_')[0];       // RSSI separator ?
                                 System.Text.RegularExpressions.Match match = regex.Match(caption);
                                 string comPort = "";
                                 // If the name holds no "(COMn)", comPort stays empty and an empty name

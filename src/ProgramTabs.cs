@@ -642,18 +642,18 @@ namespace Battery_Insider
         /// </summary>
         public string getSerialNumber(ushort[] rxBuffer)
         {
-            uint xs = 0x00 + 4;
+            uint register = 4;
             #region ugly serial numb
             for (int c = 0; c < 12; c++)//only serial numb
             {
                 if (c % 2 != 1)
                 {
-                    firmwareVersion[c] = (char)(rxBuffer[xs + 0] & 0x00FF);
+                    firmwareVersion[c] = (char)(rxBuffer[register] & 0x00FF);
                 }
                 else
                 {
-                    firmwareVersion[c] = (char)((rxBuffer[xs + 0] & 0xFF00) >> 8);
-                    xs++;
+                    firmwareVersion[c] = (char)((rxBuffer[register] & 0xFF00) >> 8);
+                    register++;
                 }
             }
 

@@ -86,33 +86,33 @@ namespace Battery_Insider {
                 else if (i == 1 && response[1] != 0) { // Correct packet
                     // Function codes not listed below keep the length the caller allocated, so the
                     // caller's buffer size must match the expected reply.
-                    byte by = (byte)response.Length;
+                    byte frameLength = (byte)response.Length;
                     switch (response[1]) {
                         case 0x14:
-                            by = 8;
+                            frameLength = 8;
                             break;
                         case 0x15:
-                            by = 8;
+                            frameLength = 8;
                             break;
                         case 0x16:
-                            by = 6;
+                            frameLength = 6;
                             break;
                         case 0x17:
-                            by = 6;
+                            frameLength = 6;
                             break;
                         case 0x18:
-                            by = 8;
+                            frameLength = 8;
                             break;
                         case 0x19:
-                            by = 8;
+                            frameLength = 8;
                             break;
                         case 0x1A:
-                            by = 8;
+                            frameLength = 8;
                             break;
                     }
                     // For example, code 0x16 cuts a 6-byte reply buffer to 6 and code 0x14 grows
                     // it to 8, and the remaining bytes are read into the resized array.
-                    Array.Resize(ref response, by);
+                    Array.Resize(ref response, frameLength);
                 }
             }
             return true;
@@ -151,8 +151,7 @@ namespace Battery_Insider {
                     Array.Resize(ref response, 6);
                 }
                 else if (i==2 && response[1] != 0) { // Correct packet
-                    Int32 length = 0;
-                    length = response[2];
+                    Int32 length = response[2];
                     // Bit 7 of the length byte means the reply is split into several packets. The
                     // low 6 bits then give the packet count, and bit 6 is ignored in both
                     // branches.
@@ -161,7 +160,7 @@ namespace Battery_Insider {
                         // A multi-packet frame is always read as 68 bytes: 3 header bytes, 63 data
                         // bytes and 2 CRC bytes.
                         Array.Resize(ref response, 68);
-                        packetsToGet = (byte)((length & 63));
+                        packetsToGet = (byte)(length & 63);
                         // The packet being read counts as one, so for example a length byte of
                         // 0x83 means 3 packets and leaves 2 still to read.
                         packetsToGet -= 1;
@@ -170,7 +169,7 @@ namespace Battery_Insider {
                     {
                         // A single packet carries length & 63 data bytes plus 3 header and 2 CRC
                         // bytes; a length byte of 10 gives a 15-byte frame.
-                        Array.Resize(ref response, (Int32)(length & 63) + 5);
+                        Array.Resize(ref response, (length & 63) + 5);
                         packetsToGet = 0; 
                     }
 

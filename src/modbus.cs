@@ -388,7 +388,7 @@ namespace Battery_Insider
         {
             byte type = 0x07;
             byte[] Avalues = new byte[64];
-            int arrayLenght_old = 0, toResize = 0;
+            int collectedLength = 0, toResize = 0;
 
             if (bmsInterface.IsOpen)
             {                
@@ -429,7 +429,7 @@ namespace Battery_Insider
                     // returns false and Rvalues is left unchanged.
                     System.Array.Resize(ref Avalues, response.Length - 5);
                     System.Buffer.BlockCopy(response, 3, Avalues, 0, response.Length - 5);
-                    arrayLenght_old = response.Length - 5;
+                    collectedLength = response.Length - 5;
 
                     if (!CheckResponse(response))
                     {
@@ -453,9 +453,9 @@ namespace Battery_Insider
                         if (CheckResponse(response))
                         {
                             toResize = response.Length - 5;
-                            arrayLenght_old = arrayLenght_old + toResize;
-                            System.Array.Resize(ref Avalues, arrayLenght_old);
-                            System.Buffer.BlockCopy(response, 3, Avalues, arrayLenght_old - toResize, response.Length - 5);
+                            collectedLength = collectedLength + toResize;
+                            System.Array.Resize(ref Avalues, collectedLength);
+                            System.Buffer.BlockCopy(response, 3, Avalues, collectedLength - toResize, response.Length - 5);
                             modbusStatus = "Read successful";
                             
                         }

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.IO.Ports;
 using System.Windows.Controls;
+using CalvaRo;
 
 namespace Battery_Insider
 {
@@ -322,8 +323,8 @@ namespace Battery_Insider
 
         public Boolean SendFirmReq(SerialPort sp, int slaveAddr, TextBox txt)
         {
-            byte[] packet = new byte[1024];
-            byte[] serviceResponse = new byte[6];
+            byte[] packet = new byte[CommonConstants.MAX_FIRMWARE_PACKET];
+            byte[] serviceResponse = new byte[CommonConstants.ACK_LENGTH];
 
             /*  For FW request, no payload, just link headers and transport headers, + 2 bytes of CRC */
             int dataLength = 0;
@@ -335,7 +336,7 @@ namespace Battery_Insider
             {
                 sp.DiscardOutBuffer();
                 sp.DiscardInBuffer();
-                AddDataLinkHeader(0x5 /* FW Request */, 0 /* from host */, slaveAddr, ref packet, ref index);
+                AddDataLinkHeader(0x5 /* FW Request */, CommonConstants.PC_ADDRESS, slaveAddr, ref packet, ref index);
                 AddTransportHeader(0, dataLength, totalPacks, currentPack, ref packet, ref index);
                 AddCRC(ref packet, ref index);
 
@@ -356,7 +357,7 @@ namespace Battery_Insider
 
                 // Accepts only a 6-byte reply whose info nibble is 0x04 and whose source matches
                 // the target. A valid CRC with any other nibble is reported as a CRC error too.
-                if (CheckResponseCRC(serviceResponse) == true && ((getLinkInfoPrefix(serviceResponse)) == 0x04) && getLinkSourceID(serviceResponse) == (byte)slaveAddr)
+                if (CheckResponseCRC(serviceResponse) == true && (getLinkInfoPrefix(serviceResponse) == CommonConstants.ACK_LSB_NIBBLE) && getLinkSourceID(serviceResponse) == (byte)slaveAddr)
                 {
                     ZalvatiaStatus = "Write successful";
                     return true;
@@ -376,8 +377,8 @@ namespace Battery_Insider
 
         public Boolean SendStatusReq(int slaveAddr, ref String status)
         {
-            byte[] packet = new byte[1024];
-            byte[] serviceResponse = new byte[6];
+            byte[] packet = new byte[CommonConstants.MAX_FIRMWARE_PACKET];
+            byte[] serviceResponse = new byte[CommonConstants.ACK_LENGTH];
 
             /*  For status request, no payload, just link headers and transport headers, + 2 bytes of CRC */
             int dataLength = 0;
@@ -387,7 +388,7 @@ namespace Battery_Insider
 
             if (bmsInterface.IsOpen)
             {
-                AddDataLinkHeader(0x5 /* FW Request */, 0 /* from host */, slaveAddr, ref packet, ref index);
+                AddDataLinkHeader(0x5 /* FW Request */, CommonConstants.PC_ADDRESS, slaveAddr, ref packet, ref index);
                 // Payload type 0x5 selects the status request. The command ID stays 0x5, as in the
                 // other requests.
                 AddTransportHeader(0x5, dataLength, totalPacks, currentPack, ref packet, ref index);
@@ -405,7 +406,7 @@ namespace Battery_Insider
                     {
                         return false;
                     }
-                    if(GetResponse1(ref serviceResponse)==false)
+                    if(GetResponseSkippingZero(ref serviceResponse)==false)
                     {
                         return false;
                     }
@@ -416,7 +417,7 @@ namespace Battery_Insider
                     return false;
                 }
 
-                if (CheckResponseCRC(serviceResponse) == true && ((getLinkInfoPrefix(serviceResponse)) == 0x04) && (getLinkSourceID(serviceResponse) == (byte)slaveAddr))
+                if (CheckResponseCRC(serviceResponse) == true && (getLinkInfoPrefix(serviceResponse) == CommonConstants.ACK_LSB_NIBBLE) && (getLinkSourceID(serviceResponse) == (byte)slaveAddr))
                 {
                     ZalvatiaStatus = "Write successful";
                     // The status reply comes after the acknowledgement, so the read timeout is
@@ -428,8 +429,8 @@ namespace Battery_Insider
                     // The buffer is resized to 22 bytes so the full status frame, including byte
                     // 16 and the CRC, is read into it. Array.Resize keeps the first 6 bytes, and
                     // the read then overwrites them.
-                    Array.Resize<byte>(ref serviceResponse, 22);
-                    if (GetResponse1(ref serviceResponse) == false)
+                    Array.Resize<byte>(ref serviceResponse, CommonConstants.STATUS_LENGTH);
+                    if (GetResponseSkippingZero(ref serviceResponse) == false)
                     {
                         return false;
                     }
@@ -468,7 +469,7 @@ namespace Battery_Insider
            
             try
             {
-                if (GetResponse1(ref response) == false)
+                if (GetResponseSkippingZero(ref response) == false)
                 {
                     return false;
                 }
@@ -504,13 +505,13 @@ namespace Battery_Insider
         public Boolean SendFirmData(int slaveAddr, byte[] dataToSend, int totalPacks, int currentPack,
                                         System.Windows.Controls.TextBox tBoxT, System.Windows.Controls.TextBox tBoxR)
         {
-            byte[] packet = new byte[1024];
-            byte[] serviceResponse = new byte[6];
+            byte[] packet = new byte[CommonConstants.MAX_FIRMWARE_PACKET];
+            byte[] serviceResponse = new byte[CommonConstants.ACK_LENGTH];
             int index = 0;
 
             if (bmsInterface.IsOpen)
             {
-                AddDataLinkHeader(0x5 /* FW Request */, 0 /* from host */, slaveAddr, ref packet, ref index);
+                AddDataLinkHeader(0x5 /* FW Request */, CommonConstants.PC_ADDRESS, slaveAddr, ref packet, ref index);
                 // Payload type 7 marks firmware data. dataToSend must not be null here, since its
                 // Length is read, and the header plus data must fit in 1024 bytes.
                 AddTransportHeader(7, dataToSend.Length, totalPacks, currentPack, ref packet, ref index);
@@ -541,7 +542,7 @@ namespace Battery_Insider
                     return false;
                 }
 
-                if (CheckResponseCRC(serviceResponse) == true && ((getLinkInfoPrefix(serviceResponse)) == 0x04) && getLinkSourceID(serviceResponse) == (byte)slaveAddr)
+                if (CheckResponseCRC(serviceResponse) == true && (getLinkInfoPrefix(serviceResponse) == CommonConstants.ACK_LSB_NIBBLE) && getLinkSourceID(serviceResponse) == (byte)slaveAddr)
                 {
                     ZalvatiaStatus = "Write successful";
                     return true;
@@ -570,7 +571,7 @@ namespace Battery_Insider
 
             try
             {
-                if (GetResponse1(ref response) == false)
+                if (GetResponseSkippingZero(ref response) == false)
                 {
                     return false;
                 }
@@ -614,7 +615,7 @@ namespace Battery_Insider
 
             try
             {
-                if (GetResponse1(ref response) == false)
+                if (GetResponseSkippingZero(ref response) == false)
                 {
                     return false;
                 }
@@ -649,8 +650,8 @@ namespace Battery_Insider
 
         public Boolean SendTargetReset(int slaveAddr)
         {
-            byte[] packet = new byte[1024];
-            byte[] serviceResponse = new byte[6];
+            byte[] packet = new byte[CommonConstants.MAX_FIRMWARE_PACKET];
+            byte[] serviceResponse = new byte[CommonConstants.ACK_LENGTH];
 
             //   For target reset, no payload, just link headers and transport headers, + 2 bytes of CRC
             int dataLength = 0;
@@ -665,7 +666,7 @@ namespace Battery_Insider
                 {
                     return false;
                 }
-                AddDataLinkHeader(0x5 /* FW Request */, 0 /* from host */, slaveAddr, ref packet, ref index);
+                AddDataLinkHeader(0x5 /* FW Request */, CommonConstants.PC_ADDRESS, slaveAddr, ref packet, ref index);
                 AddTransportHeader(6/* Target Reset*/, dataLength, totalPacks, currentPack, ref packet, ref index);
                 AddCRC(ref packet, ref index);
                 try
@@ -674,7 +675,7 @@ namespace Battery_Insider
                     {
                         return false;
                     }
-                     if (GetResponse1(ref serviceResponse) == false)
+                     if (GetResponseSkippingZero(ref serviceResponse) == false)
                     {
                         return false;
                     }
@@ -685,7 +686,7 @@ namespace Battery_Insider
                     return false;
                 }
 
-                if (CheckResponseCRC(serviceResponse) == true && ((getLinkInfoPrefix(serviceResponse)) == 0x04) && getLinkSourceID(serviceResponse) == (byte)slaveAddr)
+                if (CheckResponseCRC(serviceResponse) == true && (getLinkInfoPrefix(serviceResponse) == CommonConstants.ACK_LSB_NIBBLE) && getLinkSourceID(serviceResponse) == (byte)slaveAddr)
                 {
                     
                     ZalvatiaStatus = "Write successful";
@@ -746,7 +747,7 @@ namespace Battery_Insider
         /* The response is assumed to start at byte 0 of a packet; a leading
          * zero byte is dropped by reading the next byte over it.
          */ 
-        private Boolean GetResponse1(ref byte[] response)
+        private Boolean GetResponseSkippingZero(ref byte[] response)
         {
             int index = 0;
 
