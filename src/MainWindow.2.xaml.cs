@@ -665,7 +665,7 @@ namespace Battery_Insider
         {
             SettingsFields = new QuattroDictionary();
             // No combo box packs its value into part of a register, so no bit fields are listed.
-            ZeroSettingsFields = new TripleDictionary1();
+            ZeroSettingsFields = new TripleDictionary();
             Style itemStyle = new Style(typeof(ComboBoxItem));
             itemStyle.Setters.Add(new Setter(IsEnabledProperty, new System.Windows.Data.Binding("Value.IsEnabled")));
 

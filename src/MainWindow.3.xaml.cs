@@ -866,7 +866,7 @@ namespace Battery_Insider
             {
                 // The warning popup holds the combobox so it can clear the yellow highlight set
                 // below.
-                MessagePopup.cbDH = componentToDehighlight;
+                MessagePopup.componentToDehighlight = componentToDehighlight;
 
                 componentToDehighlight.Background = System.Windows.Media.Brushes.Yellow;
             }

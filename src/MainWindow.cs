@@ -104,7 +104,7 @@ namespace Battery_Insider
 
         QuattroDictionary SettingsFields;
 
-        TripleDictionary1 ZeroSettingsFields;
+        TripleDictionary ZeroSettingsFields;
 
         // Split file to chunks.
         // fileName:chunks - all file chunks

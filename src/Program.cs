@@ -83,7 +83,7 @@ namespace Battery_Insider
     /// Locates a bit field: the register it lives in, the first bit inside that register, and how
     /// many bits it spans.
     /// </summary>
-    public struct RegisterTriple1
+    public struct RegisterTriple
     {
         public int startRegister;
         public int bitStartPosition;

@@ -20,19 +20,15 @@ namespace Battery_Insider
             set { SetValue(textProperty, value); }
         }
 
-        /// <summary>
-        /// Registered under the name "Control", not "MessageText"; any lookup or binding by name
-        /// must use "Control".
-        /// </summary>
-        public static readonly DependencyProperty MessageTextProperty =
+        public static readonly DependencyProperty ControlProperty =
             DependencyProperty.Register
             ("Control", typeof(string), typeof(WarningPopup),
             new FrameworkPropertyMetadata(""));
 
         public string Control
         {
-            get { return (string)GetValue(MessageTextProperty); }
-            set { SetValue(MessageTextProperty, value); }
+            get { return (string)GetValue(ControlProperty); }
+            set { SetValue(ControlProperty, value); }
         }
 
         /// <summary>

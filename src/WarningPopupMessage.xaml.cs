@@ -21,7 +21,7 @@ namespace Battery_Insider
         /// Optional combo box whose Background is reset when the popup is dismissed; when it is
         /// null, OK only closes the popup.
         /// </summary>
-        public ComboBox cbDH;
+        public ComboBox componentToDehighlight;
 
         public string messageText
         {
@@ -44,9 +44,9 @@ namespace Battery_Insider
         private void OnButtonClick(object sender, RoutedEventArgs e)
         {
             (this.Parent as Popup).IsOpen = false;
-            if (cbDH != null)
+            if (componentToDehighlight != null)
             {
-                cbDH.ClearValue(BackgroundProperty);
+                componentToDehighlight.ClearValue(BackgroundProperty);
             }
         }
     }

@@ -50,8 +50,7 @@ namespace Battery_Insider
         /// </summary>
         public bool writeLine(string fileName, string datatoWrite)
         {
-            FileInfo fileInfo;
-            fileInfo = new FileInfo(fileName);
+            FileInfo fileInfo = new FileInfo(fileName);
 
             try
             {
@@ -70,8 +69,8 @@ namespace Battery_Insider
                     // Once the file is at the limit, the oldest line is dropped before appending.
                     // This rereads and rewrites the whole file on every write while it stays at
                     // the limit, and the file keeps about the same size instead of shrinking.
-                    string[] array = File.ReadAllLines(fileName).Skip(1).ToArray();
-                    File.WriteAllLines(fileName, array);
+                    string[] remainingLines = File.ReadAllLines(fileName).Skip(1).ToArray();
+                    File.WriteAllLines(fileName, remainingLines);
 
                     using (TextWriter streamFile = new StreamWriter(fileName, true))
                     {
@@ -92,8 +91,7 @@ namespace Battery_Insider
         /// </summary>
         public bool writeCsv(string fileName, string datatoWrite)
         {
-            FileInfo fileInfo;
-            fileInfo = new FileInfo(fileName);
+            FileInfo fileInfo = new FileInfo(fileName);
 
             try
             {
@@ -101,7 +99,7 @@ namespace Battery_Insider
                 {
                     using (TextWriter streamFile = new StreamWriter(fileName, true))
                     {
-                        streamFile.WriteLine(datatoWrite.ToString());
+                        streamFile.WriteLine(datatoWrite);
                         return true;
                     }
                 }
@@ -111,14 +109,14 @@ namespace Battery_Insider
                     // drops the line at index 22 and keeps everything after it. So each rotation
                     // removes one line right after the preamble. The 22 must match the number of
                     // preamble lines written before the first data row.
-                    string[] init_date = File.ReadAllLines(fileName).Take(22).ToArray();
-                    string[] reading_date = File.ReadAllLines(fileName).Skip(23).ToArray();
-                    string[] array = init_date.Concat(reading_date).ToArray();
-                    File.WriteAllLines(fileName, array);
+                    string[] preambleLines = File.ReadAllLines(fileName).Take(22).ToArray();
+                    string[] dataLines = File.ReadAllLines(fileName).Skip(23).ToArray();
+                    string[] remainingLines = preambleLines.Concat(dataLines).ToArray();
+                    File.WriteAllLines(fileName, remainingLines);
 
                     using (TextWriter streamFile = new StreamWriter(fileName, true))
                     {
-                        streamFile.WriteLine(datatoWrite.ToString());
+                        streamFile.WriteLine(datatoWrite);
                         return true;
                     }
                 }
@@ -247,7 +245,7 @@ namespace Battery_Insider
                     {
                         if (Enum.GetName(typeof(BMSOnline), liveData.BMSOnlineStatus) != null)
                         {
-                            dataString += Enum.GetName(typeof(BMSOnline), liveData.BMSOnlineStatus).ToString() + ",";
+                            dataString += Enum.GetName(typeof(BMSOnline), liveData.BMSOnlineStatus) + ",";
                         }
                         else
                         {

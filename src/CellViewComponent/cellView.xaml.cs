@@ -82,32 +82,32 @@ namespace CellViewComponent
             //
             // voltagesNoBal
             //
-            this.chartBatVoltage.Series["voltagesNoBal"].BorderColor = System.Drawing.Color.FromArgb(((int)(((byte)(105)))), ((int)(((byte)(138)))), ((int)(((byte)(197)))));
+            this.chartBatVoltage.Series["voltagesNoBal"].BorderColor = System.Drawing.Color.FromArgb(105, 138, 197);
             this.chartBatVoltage.Series["voltagesNoBal"].BorderWidth = 2;
             this.chartBatVoltage.Series["voltagesNoBal"].ChartArea = "chartArea1";
-            this.chartBatVoltage.Series["voltagesNoBal"].Color = System.Drawing.Color.FromArgb(((int)(((byte)(145)))), ((int)(((byte)(165)))), ((int)(((byte)(215)))));
+            this.chartBatVoltage.Series["voltagesNoBal"].Color = System.Drawing.Color.FromArgb(145, 165, 215);
             // DrawSideBySide=False with StackedColumn stacks the two series into a single bar per
             // cell.
             this.chartBatVoltage.Series["voltagesNoBal"].CustomProperties = "DrawSideBySide=False, EmptyPointValue=Zero, LabelStyle=Top";
-            this.chartBatVoltage.Series["voltagesNoBal"].EmptyPointStyle.Color = System.Drawing.Color.FromArgb(((int)(((byte)(255)))), ((int)(((byte)(128)))), ((int)(((byte)(128)))));
+            this.chartBatVoltage.Series["voltagesNoBal"].EmptyPointStyle.Color = System.Drawing.Color.FromArgb(255, 128, 128);
             this.chartBatVoltage.Series["voltagesNoBal"].Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
             this.chartBatVoltage.Series["voltagesNoBal"].IsVisibleInLegend = false;
             this.chartBatVoltage.Series["voltagesNoBal"].MarkerBorderWidth = 3;
             this.chartBatVoltage.Series["voltagesNoBal"].SmartLabelStyle.MaxMovingDistance = 15;
             this.chartBatVoltage.Series["voltagesNoBal"].ChartType = System.Windows.Forms.DataVisualization.Charting.SeriesChartType.StackedColumn;
             // Overrides the colour set above, so only this assignment takes effect.
-            this.chartBatVoltage.Series["voltagesNoBal"].Color = System.Drawing.Color.FromArgb(((int)(((byte)(255)))), ((int)(((byte)(0)))), ((int)(((byte)(105)))), ((int)(((byte)(191)))));
+            this.chartBatVoltage.Series["voltagesNoBal"].Color = System.Drawing.Color.FromArgb(255, 0, 105, 191);
             // Overrides the BorderWidth of 2 set above.
             this.chartBatVoltage.Series["voltagesNoBal"].BorderWidth = 0;
             //
             // voltagesBal
             //
-            this.chartBatVoltage.Series["voltagesBal"].BorderColor = System.Drawing.Color.FromArgb(((int)(((byte)(105)))), ((int)(((byte)(138)))), ((int)(((byte)(197)))));
+            this.chartBatVoltage.Series["voltagesBal"].BorderColor = System.Drawing.Color.FromArgb(105, 138, 197);
             this.chartBatVoltage.Series["voltagesBal"].BorderWidth = 2;
             this.chartBatVoltage.Series["voltagesBal"].ChartArea = "chartArea1";
-            this.chartBatVoltage.Series["voltagesBal"].Color = System.Drawing.Color.FromArgb(((int)(((byte)(145)))), ((int)(((byte)(165)))), ((int)(((byte)(215)))));
+            this.chartBatVoltage.Series["voltagesBal"].Color = System.Drawing.Color.FromArgb(145, 165, 215);
             this.chartBatVoltage.Series["voltagesBal"].CustomProperties = "DrawSideBySide=False, EmptyPointValue=Zero, LabelStyle=Top";
-            this.chartBatVoltage.Series["voltagesBal"].EmptyPointStyle.Color = System.Drawing.Color.FromArgb(((int)(((byte)(255)))), ((int)(((byte)(128)))), ((int)(((byte)(128)))));
+            this.chartBatVoltage.Series["voltagesBal"].EmptyPointStyle.Color = System.Drawing.Color.FromArgb(255, 128, 128);
             this.chartBatVoltage.Series["voltagesBal"].Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
             this.chartBatVoltage.Series["voltagesBal"].IsVisibleInLegend = false;
             this.chartBatVoltage.Series["voltagesBal"].Label = "";
@@ -116,7 +116,7 @@ namespace CellViewComponent
             this.chartBatVoltage.Series["voltagesBal"].SmartLabelStyle.MaxMovingDistance = 15;
             this.chartBatVoltage.Series["voltagesBal"].ChartType = System.Windows.Forms.DataVisualization.Charting.SeriesChartType.StackedColumn;
             // Overrides the colour set above, so only this assignment takes effect.
-            this.chartBatVoltage.Series["voltagesBal"].Color = System.Drawing.Color.FromArgb(((int)(((byte)(255)))), ((int)(((byte)(245)))), ((int)(((byte)(127)))), ((int)(((byte)(17)))));
+            this.chartBatVoltage.Series["voltagesBal"].Color = System.Drawing.Color.FromArgb(255, 245, 127, 17);
             this.chartBatVoltage.Series["voltagesBal"].BorderWidth = 0;
             this.chartBatVoltage.AntiAliasing = System.Windows.Forms.DataVisualization.Charting.AntiAliasingStyles.All;
             this.chartBatVoltage.TextAntiAliasingQuality = System.Windows.Forms.DataVisualization.Charting.TextAntiAliasingQuality.High;

@@ -47,16 +47,16 @@ namespace Battery_Insider
         }
     }
 
-    class TripleDictionary1 : Dictionary<string, RegisterTriple1>
+    class TripleDictionary : Dictionary<string, RegisterTriple>
     {
         /// <summary>
-        /// Builds a RegisterTriple1 from the arguments; a duplicate key throws, as with any
+        /// Builds a RegisterTriple from the arguments; a duplicate key throws, as with any
         /// Dictionary.
         /// </summary>
         public void Add(
             string key, int startReg, int startPos, int numOfBits)
         {
-            RegisterTriple1 reg;
+            RegisterTriple reg;
             // All three fields are assigned here, which a struct local needs before it can be
             // passed to Add.
             reg.startRegister = startReg; reg.bitStartPosition = startPos; reg.numberOfBits = numOfBits;
