@@ -222,15 +222,15 @@ namespace Battery_Insider
         }
 
 
-        private Boolean IsComboBoxInYellowList(List<KeyValuePair<string,RegisterQuattro>>yeallowPair, KeyValuePair<string, RegisterQuattro>contolElement)
+        private Boolean IsComboBoxInYellowList(List<KeyValuePair<string,RegisterQuattro>>yellowPair, KeyValuePair<string, RegisterQuattro>controlElement)
         {
             // A list with one entry is not a conflict, so a control in it is reported as not
             // highlighted. A pin counts as conflicting only when two or more controls share it.
-            if (yeallowPair.Count > 1)
+            if (yellowPair.Count > 1)
             {
-                foreach (KeyValuePair<string, RegisterQuattro> pair in yeallowPair)
+                foreach (KeyValuePair<string, RegisterQuattro> pair in yellowPair)
                 {
-                    if (pair.Key == contolElement.Key) { return true; }
+                    if (pair.Key == controlElement.Key) { return true; }
                 }
             }
             return false;
@@ -256,26 +256,21 @@ namespace Battery_Insider
             return true;
         }
 
-        private void removeFromYellowList(KeyValuePair<string, RegisterQuattro> contolElement, string newItemName)
+        private void removeFromYellowList(KeyValuePair<string, RegisterQuattro> controlElement, string newItemName)
         {
-            // Every list edit and combo-box item toggle below runs under _locker. The finally
-            // block releases it only when Monitor.Enter actually took it, so an exception thrown
-            // before the lock is held never calls Exit on an unowned lock.
-            bool lockTaken = false;
-            try
+            // Every list edit and combo-box item toggle below runs under _locker.
+            lock (_locker)
             {
-                
-                Monitor.Enter(_locker, ref lockTaken);
 
 
-                if (aido1YellowList.Contains(contolElement)) // if this device is in the aido1 IOYellowList?
+                if (aido1YellowList.Contains(controlElement)) // if this device is in the aido1 IOYellowList?
                 {
                     if (newItemName != "AIDO1")   // check wether the IO mode is still the same. Obviously we only need to act if the new mode isnt the same anymore
                     {
-                        aido1YellowList.Remove(contolElement); // remove it
+                        aido1YellowList.Remove(controlElement); // remove it
                         // The control that left the pin gets AIDO1 disabled in its own list, so it
                         // cannot pick the pin back while another function holds it.
-                        contolElement.Value.comboBoxItems["AIDO1"].IsEnabled = false; // disable it too. 
+                        controlElement.Value.comboBoxItems["AIDO1"].IsEnabled = false; // disable it too. 
                     }
 
                     // When a conflict drops to a single remaining user, that user owns the pin
@@ -309,12 +304,12 @@ namespace Battery_Insider
 
 
                 }
-                else if (aido2YellowList.Contains(contolElement))
+                else if (aido2YellowList.Contains(controlElement))
                 {
                     if (newItemName != "AIDO2")
                     {
-                        aido2YellowList.Remove(contolElement);
-                        contolElement.Value.comboBoxItems["AIDO2"].IsEnabled = false;
+                        aido2YellowList.Remove(controlElement);
+                        controlElement.Value.comboBoxItems["AIDO2"].IsEnabled = false;
                     }
 
                     if (aido2YellowList.Count == 1)
@@ -344,12 +339,12 @@ namespace Battery_Insider
                 }
 
 
-                if (dido1YellowList.Contains(contolElement))
+                if (dido1YellowList.Contains(controlElement))
                 {
                     if (newItemName != "DIDO1")
                     {
-                        dido1YellowList.Remove(contolElement);
-                        contolElement.Value.comboBoxItems["DIDO1"].IsEnabled = false;
+                        dido1YellowList.Remove(controlElement);
+                        controlElement.Value.comboBoxItems["DIDO1"].IsEnabled = false;
                     }
 
                     if (dido1YellowList.Count == 1)
@@ -383,12 +378,12 @@ namespace Battery_Insider
                         dido1YellowList.Clear();
                     }
                 }
-                if (dido2YellowList.Contains(contolElement))
+                if (dido2YellowList.Contains(controlElement))
                 {
                     if (newItemName != "DIDO2")
                     {
-                        dido2YellowList.Remove(contolElement);
-                        contolElement.Value.comboBoxItems["DIDO2"].IsEnabled = false;
+                        dido2YellowList.Remove(controlElement);
+                        controlElement.Value.comboBoxItems["DIDO2"].IsEnabled = false;
                     }
 
                     if (dido2YellowList.Count == 1)
@@ -422,19 +417,19 @@ namespace Battery_Insider
                 }
 
 
-                if (aiho1YellowList.Contains(contolElement))
+                if (aiho1YellowList.Contains(controlElement))
                 {
                     // An AIHO pin can be selected by its bare name or by its Active Low or Active
                     // High variant. The control stays in the list while its new item is any of the
                     // three.
                     if ((newItemName != "AIHO1") && (newItemName != "AIHO1 Active Low") && (newItemName != "AIHO1 Active High"))
                     {
-                        aiho1YellowList.Remove(contolElement);
+                        aiho1YellowList.Remove(controlElement);
                         // The AIHO pin is blocked through CbDisableIO, not by indexing
                         // comboBoxItems directly, because the item names differ per control. Some
                         // controls use the bare name and others use the Active Low and Active High
                         // pair.
-                        CbDisableIO((ComboBox)gridLiveData.FindName(contolElement.Key), BMS_IO.AIHO1);
+                        CbDisableIO((ComboBox)gridLiveData.FindName(controlElement.Key), BMS_IO.AIHO1);
                     }
 
                     // The surviving owner gets back exactly the item names it offers for this pin.
@@ -469,12 +464,12 @@ namespace Battery_Insider
                         aiho1YellowList.Clear();
                     }
                 }
-                if (aiho2YellowList.Contains(contolElement))
+                if (aiho2YellowList.Contains(controlElement))
                 {
                     if ((newItemName != "AIHO2") && (newItemName != "AIHO2 Active Low") && (newItemName != "AIHO2 Active High"))
                     {
-                        aiho2YellowList.Remove(contolElement);
-                        CbDisableIO((ComboBox)gridLiveData.FindName(contolElement.Key), BMS_IO.AIHO2);
+                        aiho2YellowList.Remove(controlElement);
+                        CbDisableIO((ComboBox)gridLiveData.FindName(controlElement.Key), BMS_IO.AIHO2);
                     }
 
                     if (aiho2YellowList.Count == 1)
@@ -506,10 +501,6 @@ namespace Battery_Insider
                         aiho2YellowList.Clear();
                     }
                 }
-            }
-            finally
-            {
-                if (lockTaken) { Monitor.Exit(_locker); }
             }
 
         }
