@@ -12,6 +12,7 @@ using System.Management;
 using System.Windows.Threading;
 using System.Linq;
 using Battery_Insider;
+using CalvaRo;
 using System.Windows.Input;
 
 namespace Battery_Insider
@@ -53,7 +54,7 @@ namespace Battery_Insider
                             // the reset steps below still run.
                             if(j != 0)
                             {
-                                result = modbusDriver.SendFc11_13(1, 13, (byte)j, TxBuffer, ref writeStatus);
+                                result = modbusDriver.SendFc11_13(CommonConstants.MODBUS_SLAVE_ADDR, 13, (byte)j, TxBuffer, ref writeStatus);
                                 Thread.Sleep(100);
                             }
                             else
@@ -403,11 +404,11 @@ namespace Battery_Insider
             if ((keys.Count() > 1)
                 && (!string.IsNullOrEmpty(keys[valueSplitIndex].Trim())))
             {
-                KeyValuePair<string, RegisterQuattro> rq = getElementByHeader(keys[0]);
+                KeyValuePair<string, RegisterQuattro> settingsEntry = getElementByHeader(keys[0]);
 
-                if (!rq.Equals(new KeyValuePair<string, RegisterQuattro>()))
+                if (!settingsEntry.Equals(new KeyValuePair<string, RegisterQuattro>()))
                 {
-                    Object parameter = gridLiveData.FindName(rq.Key);
+                    Object parameter = gridLiveData.FindName(settingsEntry.Key);
                     if (parameter != null)
                     {
                         if (parameter is TextBox)

@@ -83,7 +83,7 @@ namespace Battery_Insider
                     SettingsFields["cbSinglePortST"].comboBoxItems["AIHO2 Active Low"].IsEnabled = false;
                     SettingsFields["cbSinglePortST"].comboBoxItems["AIHO1 Active High"].IsEnabled = false;
                     SettingsFields["cbSinglePortST"].comboBoxItems["AIHO2 Active High"].IsEnabled = false;
-                    checkLowPowerAwailability(ref SPSTMessageSwown, ref cbSinglePortST);
+                    checkLowPowerAwailability(ref SPSTMessageShown, ref cbSinglePortST);
 
                     //Load SW type available IOs
                     SettingsFields["cbLoadSwitchType"].comboBoxItems["AIDO1"].IsEnabled = false;
@@ -176,12 +176,12 @@ namespace Battery_Insider
 
         /// <summary>
         /// Marks the box red, opens its drop-down and shows the low-power error tooltip if its
-        /// current selection was just disabled. flag makes this happen at most once per box until
-        /// the caller resets it. A box with no selection is skipped.
+        /// current selection was just disabled. warnedFlag makes this happen at most once per box
+        /// until the caller resets it. A box with no selection is skipped.
         /// </summary>
-        private void checkLowPowerAwailability(ref bool flag, ref ComboBox box)
+        private void checkLowPowerAwailability(ref bool warnedFlag, ref ComboBox box)
         {
-            if (!flag)
+            if (!warnedFlag)
             {
                 if (box.SelectedItem != null && !((KeyValuePair<string, ZALVATIAComboBoxItem>)box.SelectedItem).Value.IsEnabled)
                 {
@@ -203,7 +203,7 @@ namespace Battery_Insider
                     }
                     // Set only after a warning is shown, so a box whose selection is still valid
                     // can be warned later.
-                    flag = true;
+                    warnedFlag = true;
                 }
             }
         }

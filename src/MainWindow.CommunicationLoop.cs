@@ -98,7 +98,7 @@ namespace Battery_Insider
                                 // The unit answered neither probe. The device-specific probe keeps
                                 // the state at bootloader when it matches. The one-second wait
                                 // limits how often the port is probed.
-                                if (bmsInterface.ZalvatiaProbe(1, ref disp))
+                                if (bmsInterface.ZalvatiaProbe(CommonConstants.BOOT_SLAVE_ADDR, ref disp))
                                 {
                                     bmsInterface.interfaceState = CommunicationInterface.e_intefaceStates.inBootloader;
                                 }
@@ -233,17 +233,17 @@ namespace Battery_Insider
                                                 // to fewer than 12 bytes throws, and the catch below
                                                 // swallows it, so serialKnown stays false and the
                                                 // read is tried again.
-                                                byte[] array = Encoding.UTF8.GetBytes(s);
+                                                byte[] serialBytes = Encoding.UTF8.GetBytes(s);
                                                 s = "";
                                                 BMSID_last6 = "";
                                                 for (int i = 0; i < 12; i++)
                                                 {
-                                                    s += array[i].ToString("X2") + "-";
+                                                    s += serialBytes[i].ToString("X2") + "-";
                                                     // Indexes 9-11 are the last three bytes, which give
                                                     // the six hex digits kept in BMSID_last6.
                                                     if (i > 8)
                                                     {
-                                                        BMSID_last6 += array[i].ToString("X2");
+                                                        BMSID_last6 += serialBytes[i].ToString("X2");
                                                     }
                                                 }
                                                 // Removes the dash left after the twelfth pair.
@@ -284,7 +284,7 @@ namespace Battery_Insider
                                         {
                                             CommonFunctions.DebugPrint("getting livedata minmaxes");
                                             canFillBuffer = false;
-                                            canFillBuffer = modbusDriver.SendFc3(1, 300, 100, ref RxBuffer, tBoxTx, tBoxRx);  //cell voltages livedata read
+                                            canFillBuffer = modbusDriver.SendFc3(CommonConstants.MODBUS_SLAVE_ADDR, 300, 100, ref RxBuffer, tBoxTx, tBoxRx);  //cell voltages livedata read
                                             if (canFillBuffer)
                                             {
                                                 settingsWindow.FillData(RxBuffer);
@@ -428,7 +428,7 @@ namespace Battery_Insider
                                     else  //get other than events
                                     {
                                         canFillBuffer = false;
-                                        canFillBuffer = modbusDriver.SendFc3(1, startAddr, 100, ref RxBuffer, tBoxTx, tBoxRx);
+                                        canFillBuffer = modbusDriver.SendFc3(CommonConstants.MODBUS_SLAVE_ADDR, startAddr, 100, ref RxBuffer, tBoxTx, tBoxRx);
                                     }
                                 }
                                 catch (Exception) { if (!lorratoError[4]) { lorratoError[4] = true; } }
@@ -514,7 +514,7 @@ namespace Battery_Insider
                                                 default: stAddr = (ushort)(tabToRead * 100); break;  //addressId 0  - livedata, addressId 1(100) - events, 2(200) - records, 3(300) - settings. Command register is 201
                                             }
                                             // read values from BMS
-                                            if (modbusDriver.SendFc3(1, stAddr, 100, ref RxBuffer_local, tBoxTx, tBoxRx))
+                                            if (modbusDriver.SendFc3(CommonConstants.MODBUS_SLAVE_ADDR, stAddr, 100, ref RxBuffer_local, tBoxTx, tBoxRx))
                                             {
                                                 switch (tabToRead)
                                                 {
@@ -610,7 +610,7 @@ namespace Battery_Insider
                                         {
                                             //get all settings first time only
                                             canFillBuffer = false;
-                                            canFillBuffer = modbusDriver.SendFc3(1, 300, 100, ref LogRxBuffer, tBoxTx, tBoxRx);//settings column
+                                            canFillBuffer = modbusDriver.SendFc3(CommonConstants.MODBUS_SLAVE_ADDR, 300, 100, ref LogRxBuffer, tBoxTx, tBoxRx);//settings column
                                             if (canFillBuffer == true)
                                             {
                                                 DataLog.isNewLog = false;
@@ -638,7 +638,7 @@ namespace Battery_Insider
                                         {
                                             startTime = DateTime.Now;
                                             canFillBuffer = false;
-                                            canFillBuffer = modbusDriver.SendFc3(1, 0, 100, ref LogRxBuffer, tBoxTx, tBoxRx);//livedata column
+                                            canFillBuffer = modbusDriver.SendFc3(CommonConstants.MODBUS_SLAVE_ADDR, 0, 100, ref LogRxBuffer, tBoxTx, tBoxRx);//livedata column
                                             if (canFillBuffer)
                                             {
                                                 // Tells the fill code to build a new row into
@@ -709,7 +709,7 @@ namespace Battery_Insider
                             }
                             else
                             {// if unsuccessfull - try deep probe
-                                if (bmsInterface.ZalvatiaProbe(1, ref disp))
+                                if (bmsInterface.ZalvatiaProbe(CommonConstants.BOOT_SLAVE_ADDR, ref disp))
                                 {
                                     this.Dispatcher.Invoke(() =>
                                     {

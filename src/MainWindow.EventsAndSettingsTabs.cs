@@ -38,7 +38,7 @@ namespace Battery_Insider
             int[] eventsSeconds = new int[eventsLength];
             // Never assigned here, so every entry stays TimeSpan.Zero and eventsSeconds below is
             // always 0.
-            TimeSpan[] rorterTimespans = new TimeSpan[eventsLength];
+            TimeSpan[] eventsTimespans = new TimeSpan[eventsLength];
 
             try
             {
@@ -94,7 +94,7 @@ namespace Battery_Insider
                         // clock on the device, so the same event can show a slightly different
                         // time on each refresh.
                         eventsExactTimes[i] = DateTime.Now.Subtract(timeBack);
-                        eventsSeconds[i] = (int)rorterTimespans[i].TotalSeconds;
+                        eventsSeconds[i] = (int)eventsTimespans[i].TotalSeconds;
 
                         //fill columns with data
                         if (eventsCodes[i] <= eventsRanges.Fault.max && eventsCodes[i] > 0)

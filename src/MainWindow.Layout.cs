@@ -132,7 +132,7 @@ namespace Battery_Insider
         private static ushort oldCellCount = 0;
         private static readonly object _locker = new object();
 
-        private void ga()
+        private void RunModbusCommunication()
         {
             ModbusCommunication();
         }
@@ -142,7 +142,7 @@ namespace Battery_Insider
         /// </summary>
         private static volatile uint convertedPulsesPerKilometer = 0;
 
-        static bool SPSTMessageSwown = false, LSTMessageShown = false, LWMessageShown = false, CTMessageShown = false, CDMessageShown = false, CSTMessageShown = false;
+        static bool SPSTMessageShown = false, LSTMessageShown = false, LWMessageShown = false, CTMessageShown = false, CDMessageShown = false, CSTMessageShown = false;
 
         #endregion Variables Region
 
@@ -458,11 +458,11 @@ namespace Battery_Insider
             // Events and records
             // Column order follows the eventsColumn enum.
             Picture = new WinForms.DataGridViewImageColumn { Name = "Picture", HeaderText = "" };
-            dataGridViewTextBoxColumn1 = new WinForms.DataGridViewTextBoxColumn { Name = "dataGridViewTextBoxColumn1", HeaderText = "Time" };
-            dataGridViewTextBoxColumn2 = new WinForms.DataGridViewTextBoxColumn { Name = "dataGridViewTextBoxColumn2", HeaderText = "Event" };
+            EventTime = new WinForms.DataGridViewTextBoxColumn { Name = "EventTime", HeaderText = "Time" };
+            EventMessage = new WinForms.DataGridViewTextBoxColumn { Name = "EventMessage", HeaderText = "Event" };
             EventCode = new WinForms.DataGridViewTextBoxColumn { Name = "EventCode", HeaderText = "Code" };
             dgvEvents = new WinForms.DataGridView { Name = "dgvEvents", AllowUserToAddRows = false, ReadOnly = true };
-            dgvEvents.Columns.AddRange(Picture, dataGridViewTextBoxColumn1, dataGridViewTextBoxColumn2, EventCode);
+            dgvEvents.Columns.AddRange(Picture, EventTime, EventMessage, EventCode);
             btnRemoveEvents = NamedButton("btnRemoveEvents", "Clear Events", btnRemoveRecords_Events_Click);
             Description = new WinForms.DataGridViewTextBoxColumn { Name = "Description", HeaderText = "Record" };
             Value = new WinForms.DataGridViewTextBoxColumn { Name = "Value", HeaderText = "Value" };

@@ -21,7 +21,7 @@ namespace Battery_Insider
 		/// </summary>
 		public bool SwitchPortMode(string newMode)
 		{
-			bool flag = false;
+			bool ioAvailable = false;
 			BMS_IO io = BMS_IO.unknown;
 			if (newMode == "Single Port")
 			{
@@ -88,12 +88,12 @@ namespace Battery_Insider
 				// io starts as unknown and is filled in by ref only when the single-port switch
 				// uses a pin. With unknown, the reserve branch below is skipped.
 				MainWindow.regSinglePort_IO_Used = this.IsAnyIO_UsedByControl(this.cbSinglePortST, ref io);
-				flag = this.Is_IO_Available(io);
+				ioAvailable = this.Is_IO_Available(io);
 				this.cbSinglePortST.IsEnabled = true;
 				// The pin is reserved by removing it from the three shared inputs only when it is
 				// really in use and still free. In any other case it stays enabled on the switch
 				// control and is checked for conflicts.
-				if (MainWindow.regSinglePort_IO_Used && io != BMS_IO.unknown && flag)
+				if (MainWindow.regSinglePort_IO_Used && io != BMS_IO.unknown && ioAvailable)
 				{
 					this.CbDisableIO(this.cbLoadWakeup, io);
 					this.CbDisableIO(this.cbChargerDetection, io);
@@ -108,8 +108,8 @@ namespace Battery_Insider
 					// "/", for example "A/B".
 					if (this.is_IO_UsedMultipleTimes(io, ref usage))
 					{
-						string[] strArray = this.Get_IO_Name(io, this.cbSinglePortST.Name);
-						this.ShowPopup(new KeyValuePair<string, CalvaRo.ZALVATIAComboBoxItem>(strArray.Count<string>() <= 1 ? strArray[0] : strArray[0] + "/" + strArray[1], new CalvaRo.ZALVATIAComboBoxItem(1, true)), MainWindow.popupModes.sameIO, usage);
+						string[] ioNames = this.Get_IO_Name(io, this.cbSinglePortST.Name);
+						this.ShowPopup(new KeyValuePair<string, CalvaRo.ZALVATIAComboBoxItem>(ioNames.Count() <= 1 ? ioNames[0] : ioNames[0] + "/" + ioNames[1], new CalvaRo.ZALVATIAComboBoxItem(1, true)), MainWindow.popupModes.sameIO, usage);
 					}
 				}
 			}
@@ -131,10 +131,10 @@ namespace Battery_Insider
 					this.CbEnableIO(this.cbDisplaySpeedSensorInput, io);
 				}
 				// Availability is read before IsEnabled is set on the combo box. The reserve
-				// branch depends on the flag saved earlier, not on a fresh scan of the control.
-				flag = this.Is_IO_Available(MainWindow.regLoad_IO);
+				// branch depends on the availability saved earlier, not on a fresh scan of the control.
+				ioAvailable = this.Is_IO_Available(MainWindow.regLoad_IO);
 				this.cbLoadSwitchType.IsEnabled = true;
-				if (MainWindow.regLoad_IO != BMS_IO.unknown && flag)
+				if (MainWindow.regLoad_IO != BMS_IO.unknown && ioAvailable)
 				{
 					if (MainWindow.regLoad_IO_Used)
 					{
@@ -149,8 +149,8 @@ namespace Battery_Insider
 					string usage = "";
 					if (this.is_IO_UsedMultipleTimes(MainWindow.regLoad_IO, ref usage))
 					{
-						string[] strArray = this.Get_IO_Name(MainWindow.regLoad_IO, this.cbLoadSwitchType.Name);
-						this.ShowPopup(new KeyValuePair<string, CalvaRo.ZALVATIAComboBoxItem>(strArray.Count<string>() <= 1 ? strArray[0] : strArray[0] + "/" + strArray[1], new CalvaRo.ZALVATIAComboBoxItem(1, true)), MainWindow.popupModes.sameIO, usage);
+						string[] ioNames = this.Get_IO_Name(MainWindow.regLoad_IO, this.cbLoadSwitchType.Name);
+						this.ShowPopup(new KeyValuePair<string, CalvaRo.ZALVATIAComboBoxItem>(ioNames.Count() <= 1 ? ioNames[0] : ioNames[0] + "/" + ioNames[1], new CalvaRo.ZALVATIAComboBoxItem(1, true)), MainWindow.popupModes.sameIO, usage);
 					}
 				}
 				// The load and charger switch fields go back into ActiveSettingsFields only if
@@ -160,9 +160,9 @@ namespace Battery_Insider
 					MainWindow.regLoadSTTBS = false;
 					this.ActiveSettingsFields.Add(this.cbLoadSwitchType.Name);
 				}
-				flag = this.Is_IO_Available(MainWindow.regCharger_IO);
+				ioAvailable = this.Is_IO_Available(MainWindow.regCharger_IO);
 				this.cbChargerSwitchType.IsEnabled = true;
-				if (MainWindow.regCharger_IO != BMS_IO.unknown && flag)
+				if (MainWindow.regCharger_IO != BMS_IO.unknown && ioAvailable)
 				{
 					if (MainWindow.regCharger_IO_Used)
 					{

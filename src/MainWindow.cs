@@ -12,6 +12,7 @@ using System.Data;
 using System.Windows.Media.Imaging;
 using System.Windows.Controls.Primitives;
 using System.Globalization;
+using CalvaRo;
 
 namespace Battery_Insider
 {
@@ -243,7 +244,7 @@ namespace Battery_Insider
                                     }
 
                                     /// SendFcRestart - sends a command to restart BMS
-                                    if (!modbusDriver.SendFcRestart((byte)1, 1, 5))
+                                    if (!modbusDriver.SendFcRestart(CommonConstants.MODBUS_SLAVE_ADDR, 1, 5))
                                     {
                                         Dispatcher.BeginInvoke(new System.Action(() =>
                                         {
@@ -283,7 +284,7 @@ namespace Battery_Insider
                                         // A status request is sent to the BMS after giving up;
                                         // exitLoop is already true, so its result does not change
                                         // the outcome.
-                                        if (!zalvatiaDriver.SendStatusReq(1, ref statusString))
+                                        if (!zalvatiaDriver.SendStatusReq(CommonConstants.BOOT_SLAVE_ADDR, ref statusString))
                                         {
                                             exitLoop = true;
                                         }
@@ -330,7 +331,7 @@ namespace Battery_Insider
 
                                     exitLoop = true;
 
-                                    if (!zalvatiaDriver.SendStatusReq(1, ref statusString))
+                                    if (!zalvatiaDriver.SendStatusReq(CommonConstants.BOOT_SLAVE_ADDR, ref statusString))
                                     {
                                         exitLoop = true;
                                     }
@@ -373,7 +374,7 @@ namespace Battery_Insider
 
                                 // Packet numbers sent to the BMS start at 1, while packetCounter
                                 // starts at 0.
-                                isAnswer = zalvatiaDriver.SendFirmData(1, dataToSend[packetCounter], dataToSend.Length, packetCounter + 1, tBoxTx, tBoxRx);
+                                isAnswer = zalvatiaDriver.SendFirmData(CommonConstants.BOOT_SLAVE_ADDR, dataToSend[packetCounter], dataToSend.Length, packetCounter + 1, tBoxTx, tBoxRx);
                                 
 
                                 //if BMS answers properly - change state for the next data packet
@@ -428,7 +429,7 @@ namespace Battery_Insider
 
                                         exitLoop = true;
 
-                                        if (!zalvatiaDriver.SendStatusReq(1, ref statusString))
+                                        if (!zalvatiaDriver.SendStatusReq(CommonConstants.BOOT_SLAVE_ADDR, ref statusString))
                                         {
                                             exitLoop = true;
                                         }
@@ -465,7 +466,7 @@ namespace Battery_Insider
                                     // is set again here on both the failed and the finished paths.
                                     isTaskRunning = true;
 
-                                    if (!zalvatiaDriver.SendStatusReq(1, ref statusString))
+                                    if (!zalvatiaDriver.SendStatusReq(CommonConstants.BOOT_SLAVE_ADDR, ref statusString))
                                     {
                                         exitLoop = true;
                                     }
@@ -923,8 +924,8 @@ namespace Battery_Insider
         bool deviceManagerAdded;
 
         private System.Windows.Forms.DataGridViewImageColumn Picture;
-        private System.Windows.Forms.DataGridViewTextBoxColumn dataGridViewTextBoxColumn1;
-        private System.Windows.Forms.DataGridViewTextBoxColumn dataGridViewTextBoxColumn2;
+        private System.Windows.Forms.DataGridViewTextBoxColumn EventTime;
+        private System.Windows.Forms.DataGridViewTextBoxColumn EventMessage;
         private System.Windows.Forms.DataGridViewTextBoxColumn EventCode;
         private System.Windows.Forms.DataGridViewTextBoxColumn Description;
         private System.Windows.Forms.DataGridViewTextBoxColumn Value;

@@ -246,17 +246,17 @@ namespace Battery_Insider
                     DirectoryInfo d = new DirectoryInfo(Directory.GetCurrentDirectory());
                     // The name is passed as a search pattern, so wildcard characters in the typed
                     // name would match other files.
-                    FileInfo[] ff1 = d.GetFiles(filenameTemp);
+                    FileInfo[] existingFiles = d.GetFiles(filenameTemp);
                     // The extension is stripped so that a "_n" counter can be appended before it
                     // is restored.
                     filenameTemp = filenameTemp.Remove(filenameTemp.Length - 4, 4); // remove extension
-                    if (ff1.Length != 0)
+                    if (existingFiles.Length != 0)
                     {
                         // The counter starts at "_0" and is incremented until no file with that
                         // name exists in the working directory.
                         int i = 0;
                         filenameTemp += "_" + i;
-                        while (ff1.Length != 0)
+                        while (existingFiles.Length != 0)
                         {
                             i++;
                             // Strips "_" plus one digit; once the counter reaches two or three
@@ -280,7 +280,7 @@ namespace Battery_Insider
 
 
                             filenameTemp += "_" + i;
-                            ff1 = d.GetFiles(filenameTemp + ".csv");
+                            existingFiles = d.GetFiles(filenameTemp + ".csv");
                         }// Files Exist
                     }
                     filenameTemp = filenameTemp + ".csv";
