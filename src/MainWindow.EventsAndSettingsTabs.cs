@@ -845,9 +845,9 @@ namespace Battery_Insider
             // new one stays at 0.
             double verticalOffset = popupHeight * numberOfPopups;
 
-            foreach (Popup po in popups)
+            foreach (Popup openPopup in popups)
             {
-                po.VerticalOffset = verticalOffset;
+                openPopup.VerticalOffset = verticalOffset;
                 verticalOffset -= popupHeight;
             }
 
@@ -885,9 +885,9 @@ namespace Battery_Insider
 
             double verticalOffset = popupHeight * numberOfPopups;
 
-            foreach (Popup po in popups)
+            foreach (Popup openPopup in popups)
             {
-                po.VerticalOffset = verticalOffset;
+                openPopup.VerticalOffset = verticalOffset;
                 verticalOffset -= popupHeight;
             }
 

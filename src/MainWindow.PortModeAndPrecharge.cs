@@ -215,7 +215,7 @@ namespace Battery_Insider
 				// repeat the popup.
 				if (((KeyValuePair<string, CalvaRo.ZALVATIAComboBoxItem>)this.cbLoadPrecharge.SelectedItem).Key != "Disabled")
 				{
-					this.cbLoadPrecharge.SelectedItem = this.SettingsFields["cbLoadPrecharge"].comboBoxItems.SingleOrDefault<KeyValuePair<string, CalvaRo.ZALVATIAComboBoxItem>>(p => p.Key == "Disabled");
+					this.cbLoadPrecharge.SelectedItem = this.SettingsFields["cbLoadPrecharge"].comboBoxItems.SingleOrDefault(p => p.Key == "Disabled");
 					this.ShowWarningPopup(this.cbLoadPrecharge, "Precharge feature is unawailable if FET is selected as Load Switch Type");
 				}
 			}
@@ -257,7 +257,7 @@ namespace Battery_Insider
 			if (this.cbMode.SelectedItem == null)
 				return;
 			string key = ((KeyValuePair<string, CalvaRo.ZALVATIAComboBoxItem>)this.cbMode.SelectedItem).Key;
-			if (key == "Single Port" || !(key == "Dual Port"))
+			if (key != "Dual Port")
 				return;
 			if (((KeyValuePair<string, CalvaRo.ZALVATIAComboBoxItem>)this.cbChargerSwitchType.SelectedItem).Key == "Charge FET")
 			{
@@ -267,9 +267,7 @@ namespace Battery_Insider
 				// so the user picks again.
 				if (((KeyValuePair<string, CalvaRo.ZALVATIAComboBoxItem>)this.cbLoadPrecharge.SelectedItem).Key != "Discharge FET")
 					return;
-				// This ToolTip instance is discarded. The tooltip that is actually shown is the
-				// one already attached to the combo box.
-				new ToolTip();
+				// The tooltip that is shown is the one already attached to the combo box.
 				this.cbLoadPrecharge.Background = Brushes.Red;
 				this.cbLoadPrecharge.Text = "--";
 				this.cbLoadPrecharge.IsDropDownOpen = true;
@@ -297,12 +295,12 @@ namespace Battery_Insider
 		{
 			if (this.cbMode.SelectedItem == null)
 				return;
-			string str;
 			// Dual Port is handled in the first branch. Any mode other than Single Port or Dual
 			// Port returns without changes.
-			if ((str = this.GetComboBoxSelectedItemName(ref this.cbMode)) != "Single Port")
+			string mode = this.GetComboBoxSelectedItemName(ref this.cbMode);
+			if (mode != "Single Port")
 			{
-				if (str != "Dual Port")
+				if (mode != "Dual Port")
 					return;
 				if (this.GetComboBoxSelectedItemName(ref this.cbLoadSwitchType) == "FET")
 				{
@@ -320,7 +318,7 @@ namespace Battery_Insider
 					// this reset.
 					if (!this.GetComboBoxSelectedItemKeyValuePair(ref this.cbLoadPrecharge).Value.IsEnabled)
 					{
-						this.cbLoadPrecharge.SelectedItem = this.SettingsFields["cbLoadPrecharge"].comboBoxItems.SingleOrDefault<KeyValuePair<string, CalvaRo.ZALVATIAComboBoxItem>>(p => p.Key == "Disabled");
+						this.cbLoadPrecharge.SelectedItem = this.SettingsFields["cbLoadPrecharge"].comboBoxItems.SingleOrDefault(p => p.Key == "Disabled");
 						this.ShowWarningTooltip(MainWindow.tooltipStyle.justInform, ref this.cbLoadPrecharge, "Precharge feature is unavailable if FET is selected as Load Switch Type");
 					}
 				}
@@ -331,7 +329,7 @@ namespace Battery_Insider
 						this.SettingsFields["cbLoadPrecharge"].comboBoxItems["Discharge FET"].IsEnabled = false;
 						if (this.GetComboBoxSelectedItemName(ref this.cbLoadPrecharge) == "Discharge FET")
 						{
-							this.cbLoadPrecharge.SelectedItem = this.SettingsFields["cbLoadPrecharge"].comboBoxItems.SingleOrDefault<KeyValuePair<string, CalvaRo.ZALVATIAComboBoxItem>>(p => p.Key == "Disabled");
+							this.cbLoadPrecharge.SelectedItem = this.SettingsFields["cbLoadPrecharge"].comboBoxItems.SingleOrDefault(p => p.Key == "Disabled");
 							this.ShowWarningTooltip(MainWindow.tooltipStyle.askToSelect, ref this.cbLoadPrecharge, "Discharge FET is unavailable as Precharge if Charge FET is slected as Charger Switch Type");
 						}
 					}
@@ -401,7 +399,7 @@ namespace Battery_Insider
 					this.SettingsFields["cbLoadPrecharge"].comboBoxItems["AIHO2 Active High"].IsEnabled = false;
 					if (!this.GetComboBoxSelectedItemKeyValuePair(ref this.cbLoadPrecharge).Value.IsEnabled)
 					{
-						this.cbLoadPrecharge.SelectedItem = this.SettingsFields["cbLoadPrecharge"].comboBoxItems.SingleOrDefault<KeyValuePair<string, CalvaRo.ZALVATIAComboBoxItem>>(p => p.Key == "Disabled");
+						this.cbLoadPrecharge.SelectedItem = this.SettingsFields["cbLoadPrecharge"].comboBoxItems.SingleOrDefault(p => p.Key == "Disabled");
 						this.ShowWarningTooltip(MainWindow.tooltipStyle.justInform, ref this.cbLoadPrecharge, "Precharge feature is unavailable if FET is selected as Single Port Switch Type");
 					}
 				}
@@ -412,7 +410,7 @@ namespace Battery_Insider
 					this.SettingsFields["cbLoadPrecharge"].comboBoxItems["Discharge FET"].IsEnabled = false;
 					if (this.GetComboBoxSelectedItemName(ref this.cbLoadPrecharge) == "Discharge FET")
 					{
-						this.cbLoadPrecharge.SelectedItem = this.SettingsFields["cbLoadPrecharge"].comboBoxItems.SingleOrDefault<KeyValuePair<string, CalvaRo.ZALVATIAComboBoxItem>>(p => p.Key == "Disabled");
+						this.cbLoadPrecharge.SelectedItem = this.SettingsFields["cbLoadPrecharge"].comboBoxItems.SingleOrDefault(p => p.Key == "Disabled");
 						this.ShowWarningTooltip(MainWindow.tooltipStyle.askToSelect, ref this.cbLoadPrecharge, "Discharge FET is unavailable as Precharge in Single Port mode");
 					}
 					if (this.Is_IO_Available(BMS_IO.AIDO1) && this.IsIoSupportedByHw(BMS_IO.AIDO1, CalvaRo.ioDirection.Output))
@@ -464,15 +462,14 @@ namespace Battery_Insider
 			if (this.cbChargerTypes.SelectedItem == null)
 				return;
 			string key = ((KeyValuePair<string, CalvaRo.ZALVATIAComboBoxItem>)this.cbChargerTypes.SelectedItem).Key;
-			string str;
-			if ((str = key) == "Generic CC/CV" || str == "Variable")
+			if (key == "Generic CC/CV" || key == "Variable")
 			{
 				this.cbChargerDetection.IsEnabled = true;
 				this.SettingsFields["cbChargerSwitchType"].comboBoxItems["Charge FET"].IsEnabled = true;
 			}
 			else
 			{
-				if (!(key == "CAN"))
+				if (key != "CAN")
 					return;
 				// A CAN charger turns off charger detection and the Charge FET option. The
 				// selection is cleared and flagged only if the current selection is the option
@@ -481,9 +478,7 @@ namespace Battery_Insider
 				this.SettingsFields["cbChargerSwitchType"].comboBoxItems["Charge FET"].IsEnabled = false;
 				if (this.cbChargerSwitchType.SelectedItem == null || ((KeyValuePair<string, CalvaRo.ZALVATIAComboBoxItem>)this.cbChargerSwitchType.SelectedItem).Value.IsEnabled)
 					return;
-				// This ToolTip instance is discarded. Only the tooltip already attached to the
-				// combo box is styled and opened.
-				new ToolTip();
+				// Only the tooltip already attached to the combo box is styled and opened.
 				this.cbChargerSwitchType.Background = Brushes.Red;
 				this.cbChargerSwitchType.Text = "--";
 				this.cbChargerSwitchType.IsDropDownOpen = true;
