@@ -49,7 +49,7 @@ namespace Battery_Insider
 
                             // j comes back as the number of registers placed in TxBuffer. It is
                             // passed as a byte below, so it must stay within 0..255.
-                            fillSmartModbusTransmitBuf13((byte)3, ref TxBuffer, ActiveSettingsFields, ref j);
+                            fillSmartModbusTransmitBuf13(3, ref TxBuffer, ActiveSettingsFields, ref j);
                             // A j of 0 means no field needed writing. That counts as success, so
                             // the reset steps below still run.
                             if(j != 0)

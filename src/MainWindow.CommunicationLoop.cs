@@ -122,7 +122,7 @@ namespace Battery_Insider
                             // Per the address map below, the command register is at 201, so block
                             // reads stay away from it.
                             ushort index = MainTabInfo.mainTabIndex;
-                            if (index == 2) { startAddr = (ushort)100; }
+                            if (index == 2) { startAddr = 100; }
                             else { startAddr = (ushort)(index * 100); }
                             // Short gap between polling cycles.
                             System.Threading.Thread.Sleep(30);
@@ -303,7 +303,7 @@ namespace Battery_Insider
                                                         //found errors that charts do not update, need invoke so the main thread is updated, not the communication thread
                                                     }));
 
-                                                    System.Threading.Thread.Sleep(MAX_DATA_LOST_PACKETS);
+                                                    System.Threading.Thread.Sleep(10);
                                                     LiveDataTab.cellViewMinMaxKnown = true;
                                                 }
                                             }
@@ -315,11 +315,11 @@ namespace Battery_Insider
                                             // Reads 50 minimum and 50 maximum setting values.
                                             if (getSettingsMinMaxVals(ener, 50, ref minSettingsValues, ref maxSettingsValues))
                                             {
-                                                // A zero maximum at MAX_EVENTS_WINDOW is taken as an
+                                                // A zero maximum at index 17 is taken as an
                                                 // incomplete answer and retried while tries are
                                                 // left. After that it is accepted anyway so the loop
                                                 // does not retry forever.
-                                                if (maxSettingsValues[MAX_EVENTS_WINDOW] == 0 && minMaxTriesLeft > 0)
+                                                if (maxSettingsValues[17] == 0 && minMaxTriesLeft > 0)
                                                 {
                                                     minMaxTriesLeft--;
                                                 }
@@ -351,16 +351,16 @@ namespace Battery_Insider
                                     if (needRestartBMS == true)
                                     {
                                         System.Threading.Thread.Sleep(50);
-                                        // Field 5 is restart. Its flag is cleared once the port is
+                                        // The restart flag is cleared once the port is
                                         // open, without checking the result.
-                                        if (ener.GetPortOpenStatus) { ener.resetBMSField(170, 5); System.Threading.Thread.Sleep(50); needRestartBMS = false; }
+                                        if (ener.GetPortOpenStatus) { ener.resetBMSField(170, (byte)ResetType.RESTART_BMS); System.Threading.Thread.Sleep(50); needRestartBMS = false; }
                                     }
                                     if (needCleanEvents == true)
                                     {
                                         System.Threading.Thread.Sleep(50);
-                                        // Field 1 clears events. On success the last-event label
+                                        // Clears the events. On success the last-event label
                                         // is reset and a full event re-read is requested.
-                                        if (ener.GetPortOpenStatus && (ener.resetBMSField(170, 1) == true))
+                                        if (ener.GetPortOpenStatus && (ener.resetBMSField(170, (byte)ResetType.RESET_EVENTS) == true))
                                         {
                                             System.Threading.Thread.Sleep(100);
                                             this.Dispatcher.BeginInvoke(new Action(() =>
@@ -374,8 +374,8 @@ namespace Battery_Insider
                                     if (needCleanRecords == true)
                                     {
                                         System.Threading.Thread.Sleep(50);
-                                        // Field 2 clears records.
-                                        if (ener.GetPortOpenStatus && (ener.resetBMSField(170, 2) == true)) { System.Threading.Thread.Sleep(50); needCleanRecords = false; }
+                                        // Clears the records.
+                                        if (ener.GetPortOpenStatus && (ener.resetBMSField(170, (byte)ResetType.RESET_RECORDS) == true)) { System.Threading.Thread.Sleep(50); needCleanRecords = false; }
                                     }
                                 }
                                 catch (Exception) { if (!lorratoError[5]) { lorratoError[5] = true; } }
@@ -405,7 +405,7 @@ namespace Battery_Insider
                                     // The events tab is handled by getAndShowEvents rather than a
                                     // raw block read. A last event of 0xFF means no new event, and
                                     // only then is canFillBuffer set.
-                                    if (index == (ushort)1)  //get events
+                                    if (index == 1)  //get events
                                     {
                                         byte lastEvent = 0;
                                         bool bmsHasRestarted = false;
@@ -659,7 +659,7 @@ namespace Battery_Insider
                                                 {
                                                     txtLogStatus.Background = System.Windows.Media.Brushes.DarkGreen;
                                                 }));
-                                                System.Threading.Thread.Sleep(MAX_DATA_LOST_PACKETS);
+                                                System.Threading.Thread.Sleep(10);
                                             }
                                             else
                                             {
@@ -674,10 +674,9 @@ namespace Battery_Insider
                                 catch (Exception)
                                 {
                                     // Any logging error turns data logging off so the loop does
-                                    // not fail on every cycle. MAX_DATA_LOST_PACKETS is also used
-                                    // as the index of the error flag.
+                                    // not fail on every cycle.
                                     DataLog.enableLogging = false;
-                                    if (!lorratoError[MAX_DATA_LOST_PACKETS]) { lorratoError[MAX_DATA_LOST_PACKETS] = true; } 
+                                    if (!lorratoError[10]) { lorratoError[10] = true; } 
                                 }
                                 #endregion  
                             }
@@ -749,13 +748,13 @@ namespace Battery_Insider
         private bool getSettingsMinMaxVals(EnerBus EN, byte regQuantity, ref short[] minValues, ref short[] maxValues)
         {
             short[] SettingsBufferFromBms = new short[regQuantity];
-            if (EN.getSettingsValues(170, (UInt16)regQuantity, (byte)1, ref SettingsBufferFromBms))
+            if (EN.getSettingsValues(170, regQuantity, (byte)SettingsType.MIN_VALUES, ref SettingsBufferFromBms))
             {
                 Array.Copy(SettingsBufferFromBms, minValues, minValues.Length);
             }
             else return false;
 
-            if (EN.getSettingsValues(170, (UInt16)regQuantity, (byte)2, ref SettingsBufferFromBms))
+            if (EN.getSettingsValues(170, regQuantity, (byte)SettingsType.MAX_VALUES, ref SettingsBufferFromBms))
             {
                 Array.Copy(SettingsBufferFromBms, maxValues, maxValues.Length);
             }

@@ -213,7 +213,7 @@ namespace Battery_Insider
                 DebugPrint((events.Length / 4 - 1).ToString());
                 // This is the one-time full read. The events window is marked as fully read only
                 // when this call succeeds, so a failed read is tried again on the next call.
-                retVal = ener.readEvents(1, 18, ref events, tBoxTx, tBoxRx);
+                retVal = ener.readEvents(1, (byte)EventsType.ALL_EVENTS, ref events, tBoxTx, tBoxRx);
                 if (retVal)
                 {
                     if (events.Length > 7)
@@ -228,7 +228,7 @@ namespace Battery_Insider
                         fillFullEventsWindow(eventsWindow);
                     }));
                     eventsWindow.NoteEventsFullReadPerformed();
-                    Thread.Sleep(MAX_DATA_LOST_PACKETS);
+                    Thread.Sleep(10);
                     //clear all read events
                     Array.Resize(ref events, 1);
                     for (int i = 0; i < events.Length; i++)
@@ -240,9 +240,9 @@ namespace Battery_Insider
             }
             else
             {
-                Thread.Sleep(MAX_DATA_LOST_PACKETS);
+                Thread.Sleep(10);
                 retVal = false;
-                retVal = ener.readEvents(1, MAX_EVENTS_WINDOW, ref events, tBoxTx, tBoxRx);
+                retVal = ener.readEvents(1, (byte)EventsType.NEW_EVENTS, ref events, tBoxTx, tBoxRx);
 
                 if (retVal)
                 {

@@ -453,12 +453,11 @@ namespace Battery_Insider
                             switch (box.Name)
                             {
                                 // Only cbLoadPrecharge gets an expiry. It is added to
-                                // activeTooltipList with MAX_DATA_LOST_PACKETS ticks, and the GUI
-                                // timer closes it when the count runs down. Any other box keeps
-                                // its tooltip open.
+                                // activeTooltipList with 10 ticks, and the GUI timer closes it
+                                // when the count runs down. Any other box keeps its tooltip open.
                                 case "cbLoadPrecharge":
                                     {
-                                        zalvatiaTooltip.tooltipAliveCount = MAX_DATA_LOST_PACKETS;
+                                        zalvatiaTooltip.tooltipAliveCount = 10;
                                         activeTooltipList.Add(zalvatiaTooltip);
                                         break;
                                     }

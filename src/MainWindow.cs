@@ -208,9 +208,8 @@ namespace Battery_Insider
                 setFirmwareMode(this, 1);
             }));
 
-            // MAX_DATA_LOST_PACKETS (10) is used here as a sleep of 10 ms, giving the UI dispatch
-            // a moment before the link is taken.
-            Thread.Sleep(MAX_DATA_LOST_PACKETS);
+            // A 10 ms sleep gives the UI dispatch a moment before the link is taken.
+            Thread.Sleep(10);
 
             // needInterface is raised before taking _interfaceLocker so other code sharing the
             // lock can see that the update is waiting for the interface.

@@ -202,7 +202,7 @@ namespace Battery_Insider
                 txtLogMaxSize.Text = "20";
             }
 
-            // With the limit unchecked, MAX_CHUNK_COUNT is passed instead of a user size;
+            // With the limit unchecked, 1024 MB is passed instead of a user size;
             // otherwise the size is clamped to 2..100 and the box is rewritten to show the clamped
             // value.
             if (cBoxLogLimitFile.IsChecked == true)
@@ -224,7 +224,7 @@ namespace Battery_Insider
             }
             else
             {
-                DataLog.SetMaxFileSize(MAX_CHUNK_COUNT);
+                DataLog.SetMaxFileSize(1024);
             }
 
             // The file is only created when starting; stopping reaches here with logging disabled
@@ -264,10 +264,9 @@ namespace Battery_Insider
                             // following checks do.
                             filenameTemp = filenameTemp.Remove(filenameTemp.Length - 2, 2); // delete _#
 
-                            // Removing a second digit here only matches the counter width when
-                            // MAX_DATA_LOST_PACKETS is 10, since "_10" is the first two-digit
-                            // suffix.
-                            if (i > MAX_DATA_LOST_PACKETS)
+                            // From 11 the old suffix "_10" has two digits, so a second
+                            // character is removed.
+                            if (i > 10)
                             {
                                 filenameTemp = filenameTemp.Remove(filenameTemp.Length - 1, 1); // delete additional #
                             }
