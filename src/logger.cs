@@ -55,7 +55,7 @@ namespace Battery_Insider
             try
             {
                 // With the default of 10 MB the limit is 10 * 1024 * 1024 = 10485760 bytes. A
-                // large size passed to SetMaxFileSize overflows int in this product.
+                // large size passed to SetMaxFileSize overflows int in that multiplication.
                 if (fileInfo.Length < maxLogSize * 1024 * 1024)
                 {
                     using (TextWriter streamFile = new StreamWriter(fileName, true))
