@@ -131,7 +131,8 @@ namespace Battery_Insider
 					this.CbEnableIO(this.cbDisplaySpeedSensorInput, io);
 				}
 				// Availability is read before IsEnabled is set on the combo box. The reserve
-				// branch depends on the availability saved earlier, not on a fresh scan of the control.
+				// branch depends on the availability saved earlier, not on a fresh scan of the
+				// control.
 				ioAvailable = this.Is_IO_Available(MainWindow.regLoad_IO);
 				this.cbLoadSwitchType.IsEnabled = true;
 				if (MainWindow.regLoad_IO != BMS_IO.unknown && ioAvailable)
